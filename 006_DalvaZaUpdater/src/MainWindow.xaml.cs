@@ -1,0 +1,554 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Threading;
+using System.ComponentModel;
+using System.IO;
+using System.Threading;
+using System.Diagnostics;
+using System.Net;
+using System.Security.Cryptography;
+using System.Xml.Linq;
+using System.Reflection;
+using System.Net.NetworkInformation;
+
+namespace DalvaZaUpdater
+{
+    public partial class MainWindow : Window
+    {
+        #region "Variables"
+        internal static string email = string.Empty;
+        internal static string machineGUI = string.Empty;
+        internal static string jName = string.Empty;
+        internal DispatcherTimer dispatcherTimerX = new DispatcherTimer();
+        private static string latestUpdate = string.Empty;
+
+        #endregion
+
+        #region "Constructors"
+        public MainWindow()
+        {
+            InitializeComponent();
+            this.Loaded += MainWindow_Loaded;
+
+        }
+        #endregion
+        #region "MessageBox junk"
+        internal static bool MessageBoxFancySuccess(string caption, string msg)
+        {
+            var messageValue = false;
+            MessageBoxImage icon = MessageBoxImage.Asterisk;
+            MessageBoxButton button = MessageBoxButton.OK;
+            MessageBoxResult result = MessageBox.Show(msg, caption, button, icon);
+            switch (result)
+            {
+                case MessageBoxResult.OK:
+                    // User pressed yes
+                    messageValue = true;
+                    break;
+                case MessageBoxResult.Cancel:
+                    // User pressed no                 
+                    messageValue = false;
+                    break;
+            }
+            return messageValue;
+        }
+        internal static bool MessageBoxFancy(string caption, string msg)
+        {
+            var messageValue = false;
+            MessageBoxImage icon = MessageBoxImage.Question;
+            MessageBoxButton button = MessageBoxButton.OKCancel;
+            MessageBoxResult result = MessageBox.Show(msg, caption,button, icon);
+            switch (result)
+            {
+                case MessageBoxResult.OK:
+                    // User pressed yes
+                    messageValue = true;
+                    break;
+                case MessageBoxResult.Cancel:
+                    // User pressed no                 
+                    messageValue = false;
+                    break;
+            }
+            return messageValue;
+
+        }
+        #endregion
+        #region "System Helpers"
+        internal static string GetParentOfPath(string p)
+        {
+            var returnValue = string.Empty;
+            returnValue = Directory.GetParent(p).FullName;
+            return returnValue;
+        }
+        internal static string GetVersionNumber(string exfile)
+        {
+            FileVersionInfo myFileVersionInfo = FileVersionInfo.GetVersionInfo(exfile);
+            var versionNumber = myFileVersionInfo.FileVersion;
+            return versionNumber;
+        }
+        internal static string GetMajorVersion()
+        {
+            var returnValue = string.Empty;
+            try
+            {
+                string overlaypath = GetOverlayDirectory();
+                var applicationFiles = new List<string>();
+
+                string[] f = Directory.GetFiles(overlaypath);
+                var myValueisThisExe = string.Empty;
+                foreach (string file in f)
+                {
+                    string ext = System.IO.Path.GetExtension(file);
+                    if (ext.ToLower().Equals(".exe"))
+                    {
+                        try
+                        {
+                            string thisExe = file;
+                            var filev = GetVersionNumber(thisExe);
+                            var nameo = System.IO.Path.GetFileName(file);
+                            if (nameo.Equals("DalvaZa.exe"))
+                            {
+                                string[] findMajorVersion = filev.Split('.');
+                                var majorVersion = findMajorVersion[0];
+                                return majorVersion;
+                            }
+                        }
+                        catch(Exception ex)
+                        {
+                            ex.Message.ToString();
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                PassException(ex);
+            }
+            return returnValue;
+        }
+        internal static void PassException(Exception e)
+        {
+            ShowErrorMessage2("Unexpected exception", e.ToString());
+        }
+        #endregion
+        #region "MessageBox Functions"
+        internal static void ShowErrorMessage2(string caption,string msg)
+        {
+            MessageBoxButton button = MessageBoxButton.OK;
+            MessageBoxImage icon = MessageBoxImage.Error;
+            MessageBox.Show(msg, caption, button, icon);
+        }
+        #endregion
+        #region "Check for Updates"
+        internal void CheckForUpdates()
+        {
+
+            try
+            {
+                try
+                {
+
+                    #region REACH OUT FOR MANIFEST
+                    var currentmanifesto = new List<exeversions>();
+
+                    try
+                    {
+                        currentmanifesto = GetDalvaZaManifest();
+                        if (currentmanifesto == null || currentmanifesto.Count < 1)
+                        {
+                            //bad request...Updater will exit gracefully.
+                            ShutItDown();
+                            return;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        PassException(ex);
+                    }
+
+                    #endregion
+                    #region THIS_EXE_OVERLAY
+
+                    string me = string.Empty;
+                    try
+                    { me = Assembly.GetExecutingAssembly().Location; }
+                    catch (Exception ex)
+                    {
+                        PassException(ex);
+                    }
+
+                    var fileName = System.IO.Path.GetFileName(me);
+                    var j = me.Replace(fileName, "");
+                    var updaterOverlayPath = j;
+                    var overlaypath = updaterOverlayPath;
+                    #endregion
+                    #region IteratetoSeeLocalDistro
+
+                    var applicationFiles = new List<string>();
+                    string[] f = Directory.GetFiles(overlaypath);
+                    var updateNeeded = false;
+                    var myValueisThisExe = string.Empty;
+                    foreach (string file in f)
+                    {
+                        string ext = System.IO.Path.GetExtension(file);
+                        if (ext.ToLower().Equals(".exe"))
+                        {
+
+                            try
+                            {
+                                string thisExe = file;
+                                var filev = GetVersionNumber(thisExe);
+                                var name = System.IO.Path.GetFileName(file);
+                                myValueisThisExe += name+" Version: "+filev+ "\n\n";
+                                foreach (var fileitem in currentmanifesto)
+                                {
+                                    if (fileitem.Name.Equals(name))
+                                    {
+                                        fileitem.Localversion = filev;
+                                        if(!fileitem.Fileversion.Equals(filev))
+                                        {
+                                            updateNeeded = true;
+                                        }
+                                        break;
+                                    }
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                PassException(ex);
+                            }
+                        }
+                    }
+
+
+                    #endregion
+                    #region CHECK_FOR_NEXT_VERSION_OF_SOFTWARE
+                    Console.WriteLine("Check TheManifesto!");
+                    foreach (var x in currentmanifesto)
+                    {
+                        if (x.IsNextVersionAvailable.Equals("true"))
+                        {
+                            fizzylifter.Visibility = System.Windows.Visibility.Hidden;
+                            fizzylifter.Height = 25;
+                            var updateProcessing = "A new DalvaZa version is now available...";
+                            WhatsGoingOn.Text = string.Empty;
+                            Marquis.Content = updateProcessing;
+                            var tryToFindOutMore = MessageBoxFancy("New version available", "A new major version of DalvaZa is available for purchase.\n\nWould you like to learn more?\n\nNote: If you select OK we will automatically navigate your default browser to our upgrade page on product-vendor.example");
+                            if (!tryToFindOutMore)
+                            {
+                                break;
+                            }
+                            else
+                            {
+                                System.Diagnostics.Process.Start("https://www.product-vendor.example/purchase.html");
+
+                            }
+                            break;
+                        }
+                    }
+                    #endregion
+
+                    #region DO_UPDATES_IF_FOUND
+                    fizzylifter.Visibility = System.Windows.Visibility.Hidden;
+                    fizzylifter.Height = 25;
+
+                    if (updateNeeded)
+                    {
+                        var updateProcessing = "Updates processing...";
+                        WhatsGoingOn.Text = "Update(s) found...";
+                        Marquis.Content = updateProcessing;
+                        var performUpdates = true;
+                        if (performUpdates)
+                        {
+
+                            foreach (var check in currentmanifesto)
+                            {
+                                if (!check.Localversion.Equals(check.Fileversion))
+                                {
+                                    //process isn't open
+                                    var isOpen = CheckIfProcessRunning(check.Name);
+                                    if(isOpen)
+                                    {
+                                        ShutItDown();
+                                        return;
+                                    }
+
+                                    OverlayUpdate(check.Name, check.LocalPath);
+                                }
+                            }
+                            fizzylifter.Visibility = System.Windows.Visibility.Hidden;
+                            MessageBoxFancySuccess("Success!", "Updates were installed.\n\nPress OK to launch DalvaZa");
+                        }
+                        else
+                        {
+                            ShutItDown();
+                            //Ah okay. We are done.
+                        }
+                    }
+                    else
+                    {
+                        var testingNoupdates = "Your version of DalvaZa is up to date.";
+                        WhatsGoingOn.Text = "This window will close momentarily...";
+                        Marquis.Content = testingNoupdates;
+
+                        try
+                        {
+                            BackgroundWorker bg = new BackgroundWorker();
+                            bg.DoWork += (s, ev) =>
+                            {
+                                ShowProgressEmptyStaticMethodTrick(10000);
+                            };
+                            bg.RunWorkerCompleted += (s, ev) =>
+                            {
+                                ShutItDown();
+                            };
+                            bg.RunWorkerAsync();
+
+                        }
+                        catch (Exception e)
+                        {
+                            PassException(e);
+                        }
+                    }
+                    #endregion
+                }
+                catch (Exception e)
+                {
+                    PassException(e);
+                }
+            }
+            catch (Exception ex)
+            {
+                PassException(ex);
+            }
+            finally
+            {
+                try
+                {
+                    Process.Start("DalvaZa.exe");
+                }
+                catch (Exception ex)
+                {
+                    //it's all over.
+                }
+                ShutItDown();
+            }
+
+        }
+        internal void SuccessMessage(string caption, string msg)
+        {
+            MessageBoxButton button = MessageBoxButton.OK;
+            MessageBoxImage icon = MessageBoxImage.Information;
+            MessageBox.Show(msg, caption, button, icon);
+        }
+        internal static void ShowErrorMessage(string caption, string msg)
+        {
+            MessageBoxButton button = MessageBoxButton.OK;
+            MessageBoxImage icon = MessageBoxImage.Error;
+            MessageBox.Show(msg, caption, button, icon);
+        }
+
+        internal void OverlayUpdate(string exename,string localFilename)
+        {
+            var doContinue = true;
+            try
+            {
+                //show progress bar
+                fizzylifter.Visibility = System.Windows.Visibility.Visible;
+                fizzylifter.Height = 100;
+                var updateProcessing = "Updates processing...";
+                WhatsGoingOn.Text = string.Empty;
+                Marquis.Content = updateProcessing;
+            
+
+
+                //do update
+
+
+                using (var client = new WebClient())
+                {   
+                    var webfile = "https://www.product-vendor.example/updates/" + exename;
+
+                    var localfile = localFilename + "\\" + exename;
+                    try
+                    {
+                        client.DownloadFile(webfile, localfile);
+                        doContinue = true;
+                    }
+                    catch (Exception ex)
+                    {
+                        doContinue = false;
+                        if(ex.ToString().ToLower().IndexOf("unauthorized")> -1)
+                        {
+                            ShowErrorMessage("Unauthorized Exception", "You must run the updater with admin privileges or it cannot download to the installation directory.\n\nApp will now exit. Updates were not installed");
+                            return;
+                            
+                        }
+                        PassException(ex);
+                        doContinue = false;
+                    }
+                   
+                }
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage("Could not update app", "Exception encountered: " + ex.Message);
+                doContinue = false;
+            }
+            if (doContinue)
+            {
+                var completionMessage = "DalvaZa Updated successfully.";
+                latestUpdate = completionMessage;
+                try
+                {
+                    BackgroundWorker bg = new BackgroundWorker();
+                    bg.DoWork += (s, ev) =>
+                    {
+                        ShowProgressEmptyStaticMethodTrick(200);
+                    };
+                    bg.RunWorkerCompleted += (s, ev) =>
+                    {
+                        updateUpdater();
+                    };
+                    bg.RunWorkerAsync();
+
+                }
+                catch (Exception e)
+                {
+                }
+
+                Thread.Sleep(1500);
+            }
+
+        }
+        internal void updateUpdater()
+        {
+            try
+            {
+                WhatsGoingOn.Text = latestUpdate;
+                Marquis.Content = "Operation completed successfully";
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+        internal static bool CheckIfProcessRunning(string sProcName)
+        {
+            var hasNotFoundRunningProcess = false;
+            var tagName = sProcName.Replace(".exe", "");
+            Process[] name = Process.GetProcessesByName(tagName);
+            if (name.Length > 0)
+            {
+                ShowErrorMessage("Update failed. Process open exception.", tagName + " is already open.\n\nPlease close " + tagName + " and then re-run DalvaZa Updater Service.");
+                hasNotFoundRunningProcess = true;
+            }
+            return hasNotFoundRunningProcess;
+        }
+        #endregion
+        #region "Event Handlers"
+        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                WhatsGoingOn.Text = "Updates processing...";
+                BackgroundWorker bg = new BackgroundWorker();
+                bg.DoWork += (s, ev) =>
+                {
+                    ShowProgressEmptyStaticMethodTrick(1000);
+                };
+                bg.RunWorkerCompleted += (s, ev) =>
+                {
+                    CheckForUpdates();
+                };
+                bg.RunWorkerAsync();
+
+            }
+            catch (Exception ex)
+            {
+
+            }
+
+        }
+        #endregion
+        #region "Updater space"
+        internal static string GetOverlayDirectory()
+        {
+            string returnValue = string.Empty;
+            try
+            { returnValue = Assembly.GetExecutingAssembly().Location; }
+            catch (Exception ex)
+            {
+                PassException(ex);
+            }
+
+            var fileName = System.IO.Path.GetFileName(returnValue);
+            var j = returnValue.Replace(fileName, "");
+            var updaterOverlayPath = j;
+            return updaterOverlayPath;
+        }
+        internal static List<exeversions> GetDalvaZaManifest()
+        {
+            var majorversion = GetMajorVersion();
+            if (string.IsNullOrEmpty(majorversion))
+            {
+                //this shouldn't happen.. just do major version 1
+                majorversion = "1";
+            }
+            if (Convert.ToInt16(majorversion) < 1)
+            {
+                majorversion = "1";
+            }
+            string manifest_xml = "https://www.product-vendor.example/updates/Version" + majorversion + "Manifest.xml";
+            var returnValue = new List<exeversions>();
+            string localDir = GetOverlayDirectory();
+            try
+            {
+                var doc = XDocument.Load(manifest_xml);
+                foreach (var file in doc.Root.Nodes())
+                {
+                    var name = ((System.Xml.Linq.XElement)file).Attribute("name").Value;
+                    var fileversion = ((System.Xml.Linq.XElement)file).Attribute("fileversion").Value;
+                    var nextversion = ((System.Xml.Linq.XElement)file).Attribute("IsNextVersionAvailable").Value;
+
+                    exeversions exeversions = new exeversions();
+                    exeversions.LocalPath = localDir;
+                    exeversions.Name = name;
+                    exeversions.Fileversion = fileversion;
+                    exeversions.IsNextVersionAvailable = nextversion;
+                    returnValue.Add(exeversions);
+                }
+            }
+            catch (Exception ex)
+            {
+                var message = ex.Message;
+                Console.Write(message);
+            }
+            return returnValue;
+        }
+
+        internal static void ShowProgressEmptyStaticMethodTrick(int hangout)
+        {
+            Thread.Sleep(hangout);
+        }
+        #endregion
+        #region "not implemented"
+        private void MainWindow_LoadedCompleted()
+        {
+           
+        }
+        #endregion
+        #region "Extra protection against wild browsing"
+        private void AllowedURI()
+        {
+
+        }
+        private static void ShutItDown()
+        {
+            Application.Current.Shutdown();
+        }
+        #endregion
+    }
+}
