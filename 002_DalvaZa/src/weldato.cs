@@ -890,12 +890,6 @@ namespace DalvaZa
                                                 }
 
                                             } //inner node
-
-                                            if (bRealErrorFound == false)
-                                            {
-                                                File.Delete(fullLogErrorParameterJobFinishedPath);
-                                                bErrorsEncountered = false;
-                                            }
                                         }
                                         catch (Exception ex)
                                         {
@@ -903,6 +897,12 @@ namespace DalvaZa
                                         }
 
                                     } // outer node
+
+                                    if (bRealErrorFound == false)
+                                    {
+                                        File.Delete(fullLogErrorParameterJobFinishedPath);
+                                        bErrorsEncountered = false;
+                                    }
 
                                 }
                                 catch (Exception ee)
@@ -1415,10 +1415,11 @@ namespace DalvaZa
 
             List<S3Object> iLFP = new List<S3Object>();
 
+            prefix = dBucky + "/" + prefix;
+
             do
             {
-                prefix = dBucky + "/" + prefix;
-                ListObjectsRequest requestObject = new ListObjectsRequest().WithPrefix(prefix + "/").WithBucketName(globalBucket);
+                ListObjectsRequest requestObject = new ListObjectsRequest { Prefix = prefix + "/", BucketName = globalBucket };
 
                 if (listObjectsresponse.IsTruncated)
                 {
@@ -1438,7 +1439,6 @@ namespace DalvaZa
             }
             while (listObjectsresponse.IsTruncated);
 
-            listObjectsresponse.Dispose();
 
             return iDeleted;
         }
@@ -1453,7 +1453,7 @@ namespace DalvaZa
 
             do
             {
-                ListObjectsRequest requestObject = new ListObjectsRequest().WithPrefix(dBucky + "/").WithBucketName(globalBucket);
+                ListObjectsRequest requestObject = new ListObjectsRequest { Prefix = dBucky + "/", BucketName = globalBucket };
 
                 if (listObjectsresponse.IsTruncated)
                 {
@@ -1473,7 +1473,6 @@ namespace DalvaZa
             }
             while (listObjectsresponse.IsTruncated);
 
-            listObjectsresponse.Dispose();
 
             return iDeleted;
         }
@@ -1490,7 +1489,7 @@ namespace DalvaZa
 
             do
             {
-                ListObjectsRequest requestObject = new ListObjectsRequest().WithPrefix(prefix + "/").WithBucketName(sourceBucket);
+                ListObjectsRequest requestObject = new ListObjectsRequest { Prefix = prefix + "/", BucketName = sourceBucket };
 
                 if (listObjectsresponse.IsTruncated)
                 {
@@ -1541,7 +1540,6 @@ namespace DalvaZa
             }
             while (listObjectsresponse.IsTruncated);
 
-            listObjectsresponse.Dispose();
 
             returnVals[0] = iListed;
             returnVals[1] = iCopied;
@@ -1578,7 +1576,7 @@ namespace DalvaZa
 
             do
             {
-                ListObjectsRequest requestObject = new ListObjectsRequest().WithPrefix(prefix + "/").WithBucketName(sourceBucket);
+                ListObjectsRequest requestObject = new ListObjectsRequest { Prefix = prefix + "/", BucketName = sourceBucket };
 
                 if (listObjectsresponse.IsTruncated)
                 {
@@ -1628,7 +1626,6 @@ namespace DalvaZa
             }
             while (listObjectsresponse.IsTruncated);
 
-            listObjectsresponse.Dispose();
 
             returnVals[0] = iListed;
             returnVals[1] = iCopied;
@@ -1650,7 +1647,7 @@ namespace DalvaZa
             {
                 requestPrefix = destBucket + "/";
 
-                ListObjectsRequest requestObject = new ListObjectsRequest().WithBucketName(globalBucket).WithPrefix(requestPrefix).WithDelimiter("/");
+                ListObjectsRequest requestObject = new ListObjectsRequest { BucketName = globalBucket, Prefix = requestPrefix, Delimiter = "/" };
 
                 if (listObjectsresponse.IsTruncated)
                 {
@@ -1671,7 +1668,6 @@ namespace DalvaZa
             }
             while (listObjectsresponse.IsTruncated);
 
-            listObjectsresponse.Dispose();
 
             return iDeleted;
         }
@@ -1688,7 +1684,7 @@ namespace DalvaZa
 
             do
             {
-                ListObjectsRequest requestObject = new ListObjectsRequest().WithBucketName(sourceBucket).WithDelimiter("/");
+                ListObjectsRequest requestObject = new ListObjectsRequest { BucketName = sourceBucket, Delimiter = "/" };
 
                 if (listObjectsresponse.IsTruncated)
                 {
@@ -1726,7 +1722,6 @@ namespace DalvaZa
             }
             while (listObjectsresponse.IsTruncated);
 
-            listObjectsresponse.Dispose();
 
             returnVals[0] = iListed;
             returnVals[1] = iCopied;
@@ -1761,7 +1756,7 @@ namespace DalvaZa
 
             do
             {
-                ListObjectsRequest requestObject = new ListObjectsRequest().WithBucketName(sourceBucket).WithDelimiter("/");
+                ListObjectsRequest requestObject = new ListObjectsRequest { BucketName = sourceBucket, Delimiter = "/" };
 
                 if (listObjectsresponse.IsTruncated)
                 {
@@ -1793,7 +1788,7 @@ namespace DalvaZa
 
             do
             {
-                ListObjectsRequest requestObject = new ListObjectsRequest().WithBucketName(sourceBucket).WithDelimiter("/");
+                ListObjectsRequest requestObject = new ListObjectsRequest { BucketName = sourceBucket, Delimiter = "/" };
 
                 if (listObjectsresponse.IsTruncated)
                 {
@@ -1831,7 +1826,7 @@ namespace DalvaZa
 
                 do
                 {
-                    ListObjectsRequest requestObject = new ListObjectsRequest().WithBucketName(sourceBucket);
+                    ListObjectsRequest requestObject = new ListObjectsRequest { BucketName = sourceBucket };
 
                     if (listObjectsresponse.IsTruncated)
                     {
@@ -1894,7 +1889,6 @@ namespace DalvaZa
 
                 WriteToCompletedLog("Identical objects skipped: " + iSkipped.ToString().Trim());
 
-                listObjectsresponse.Dispose();
             }
             catch (Exception ex)
             {
@@ -1912,7 +1906,8 @@ namespace DalvaZa
             int len1 = Convert.ToString(dBucky.Trim() + "/").Length;
             string truKey = obj.Key.Remove(0, len1);
 
-            getObjectMetaDataRequest.WithBucketName(sourceBucket).WithKey(truKey);
+            getObjectMetaDataRequest.BucketName = sourceBucket;
+            getObjectMetaDataRequest.Key = truKey;
 
             bool isMissingFromSrc = false;
 
@@ -1931,7 +1926,7 @@ namespace DalvaZa
 
             if (isMissingFromSrc)
             {
-                DeleteObjectRequest deleteObjectRequest = new DeleteObjectRequest().WithBucketName(globalBucket).WithKey(obj.Key);
+                DeleteObjectRequest deleteObjectRequest = new DeleteObjectRequest { BucketName = globalBucket, Key = obj.Key };
                 _weldatoS3ClientZZ.DeleteObject(deleteObjectRequest);
             }
 
@@ -1947,7 +1942,8 @@ namespace DalvaZa
             int len1 = Convert.ToString(dBucky.Trim() + "/").Length;
             string truKey = obj.Key.Remove(0, len1);
 
-            getObjectMetaDataRequest.WithBucketName(sourceBucket).WithKey(truKey);
+            getObjectMetaDataRequest.BucketName = sourceBucket;
+            getObjectMetaDataRequest.Key = truKey;
 
             bool isMissingFromSrc = false;
 
@@ -1966,7 +1962,7 @@ namespace DalvaZa
 
             if (isMissingFromSrc)
             {
-                DeleteObjectRequest deleteObjectRequest = new DeleteObjectRequest().WithBucketName(globalBucket).WithKey(obj.Key);
+                DeleteObjectRequest deleteObjectRequest = new DeleteObjectRequest { BucketName = globalBucket, Key = obj.Key };
                 _weldatoS3ClientZZ.DeleteObject(deleteObjectRequest);
             }
         }
@@ -2008,7 +2004,8 @@ namespace DalvaZa
                     WriteToConsole(strEx);
                 }
 
-                getObjectMetaDataRequest.WithBucketName(globalBucket).WithKey(zippy);
+                getObjectMetaDataRequest.BucketName = globalBucket;
+                getObjectMetaDataRequest.Key = zippy;
 
                 bool bWeHaveChecksum = false;
 
@@ -2016,7 +2013,7 @@ namespace DalvaZa
                 {
                     GetObjectMetadataResponse response = _weldatoS3ClientZZ.GetObjectMetadata(getObjectMetaDataRequest);
 
-                    foreach (String key in response.Metadata.AllKeys)
+                    foreach (String key in response.Metadata.Keys)
                     {
                         if (key.Equals("x-amz-meta-dalvaza-etag"))
                         {
@@ -2048,11 +2045,9 @@ namespace DalvaZa
 
                         copyObjectRequest.DestinationBucket = globalBucket;
                         copyObjectRequest.DestinationKey = massageKey(obj.Key);
-                        copyObjectRequest.Directive = S3MetadataDirective.REPLACE;
+                        copyObjectRequest.MetadataDirective = S3MetadataDirective.REPLACE;
 
-                        NameValueCollection MyNameValueCollection = new NameValueCollection();
-                        MyNameValueCollection.Add("x-amz-meta-DalvaZa-ETag", obj.ETag);
-                        copyObjectRequest.AddHeaders(MyNameValueCollection);
+                        copyObjectRequest.Metadata.Add("x-amz-meta-DalvaZa-ETag", obj.ETag);
 
                         copyObjectRequest.SourceBucket = sourceBucket;
                         copyObjectRequest.StorageClass = getRRS();
@@ -2134,7 +2129,8 @@ namespace DalvaZa
                     WriteToConsole(strEx);
                 }
 
-                getObjectMetaDataRequest.WithBucketName(globalBucket).WithKey(zippy);
+                getObjectMetaDataRequest.BucketName = globalBucket;
+                getObjectMetaDataRequest.Key = zippy;
 
                 bool bWeHaveChecksum = false;
 
@@ -2142,7 +2138,7 @@ namespace DalvaZa
                 {
                     GetObjectMetadataResponse response = _weldatoS3ClientZZ.GetObjectMetadata(getObjectMetaDataRequest);
 
-                    foreach (String key in response.Metadata.AllKeys)
+                    foreach (String key in response.Metadata.Keys)
                     {
                         if (key.Equals("x-amz-meta-dalvaza-etag"))
                         {
@@ -2178,11 +2174,9 @@ namespace DalvaZa
 
                         copyObjectRequest.DestinationBucket = globalBucket;
                         copyObjectRequest.DestinationKey = massageKey(obj.Key);
-                        copyObjectRequest.Directive = S3MetadataDirective.REPLACE;
+                        copyObjectRequest.MetadataDirective = S3MetadataDirective.REPLACE;
 
-                        NameValueCollection MyNameValueCollection = new NameValueCollection();
-                        MyNameValueCollection.Add("x-amz-meta-DalvaZa-ETag", obj.ETag);
-                        copyObjectRequest.AddHeaders(MyNameValueCollection);
+                        copyObjectRequest.Metadata.Add("x-amz-meta-DalvaZa-ETag", obj.ETag);
 
                         copyObjectRequest.SourceBucket = sourceBucket;
                         copyObjectRequest.StorageClass = getRRS();
