@@ -96,7 +96,7 @@ namespace DalvaZa
             {
                 // The duplicate check is scoped to the alias held in the application resources. If
                 // the check throws, the error is ignored and the name is accepted.
-                bool theJobExists = GlobalUtilities.DoesJobExist(txtJobname.Text.Trim(), System.Windows.Application.Current.Resources["alias"].ToString());
+                bool theJobExists = GlobalUtilities.DoesJobExist(txtJobname.Text.Trim(), System.Windows.Application.Current.Resources["Alias"].ToString());
                 if (theJobExists)
                 {
                     string sMsg1 = "A job with this name already exists.\n\nIf you wish to edit it please double-click the job from the \"Backup Jobs\" listbox...";

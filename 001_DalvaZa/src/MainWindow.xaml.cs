@@ -101,6 +101,15 @@ namespace DalvaZa
             EDIT,
             ADD
         };
+
+        /// <summary>
+        /// Page numbers for LoadWizardPage and steps for clickWizardButtonsForNextPrev.
+        /// </summary>
+        internal enum Wizard_PageGridPage
+        {
+            JobScan_PageGrid = 2,
+            Override = 5
+        };
         private List<string> theAliases;
         internal List<Bucket> theBuckets;
 
@@ -438,6 +447,9 @@ namespace DalvaZa
                 this.SizeChanged += new SizeChangedEventHandler(this.OnWindowSizeChanged);
 
                 this.Closed += new EventHandler(this.MainWindowClosed);
+
+                // WndProc sees the minimise and restore commands once the window has its handle.
+                this.SourceInitialized += (s, ev) => HwndSource.FromHwnd(new WindowInteropHelper(this).Handle).AddHook(this.WndProc);
 
                 Balloon = new WarningBalloon();
 
@@ -918,7 +930,7 @@ namespace DalvaZa
                     //we have a machine gui
                     if ((InstallGUID == null) || (InstallGUID.Length < 1))
                     {
-                        this.m_modifyRegistry.Write("MachineGUI", GlobalUtilities.MGKey);
+                        m_modifyRegistry.Write("MachineGUI", GlobalUtilities.MGKey);
                     }
                 }
 
@@ -1326,6 +1338,7 @@ namespace DalvaZa
                 // job keeps its old name, and jobName stays empty for the lookup below.
                 jobName = JobsListSupreme.SelectedItem.ToString();
                 ActiveBackupJob = jobName;
+                lblActiveBackupJob.Content = jobName;
                 ActiveBackupJobAlias = comboAliases.Text.Trim();
             }
             catch (Exception)
@@ -1367,7 +1380,7 @@ namespace DalvaZa
                 {
                     try
                     {
-                        xx.BucketListSupremeWizard.ItemsSource = theBuckets;
+                        xx.BucketListSupremeWizard.ItemsSource = theBucketList;
                     }
                     catch (Exception ex)
                     {
@@ -1992,9 +2005,7 @@ namespace DalvaZa
 
             try
             {
-                PutBucketRequest tom = new PutBucketRequest()
-        .WithBucketName(bucketName)
-        .WithBucketRegionName(locationConstraint);
+                PutBucketRequest tom = new PutBucketRequest { BucketName = bucketName, BucketRegionName = locationConstraint };
 
                 _weldatoS3ClientZZ.PutBucket(tom);
 
@@ -2725,6 +2736,13 @@ namespace DalvaZa
                             Pages.ConfigureDestination wire3 = new Pages.ConfigureDestination();
                             lblCurrentWizardPage.Content = "Configure a global bucket to store all your backups. All backups will be placed in this bucket as sub-folders.";
                             this.pageTransitionControl.ShowPage(wire3);
+                            break;
+
+                        case 4:
+                            this.btnWiz4.Background = Brushes.Green;
+                            Pages.ReviewBucketConfiguration wire4 = new Pages.ReviewBucketConfiguration();
+                            lblCurrentWizardPage.Content = wizardpagetxt + "Review Line Item Configuration (Step 3)";
+                            this.pageTransitionControl.ShowPage(wire4);
                             break;
 
                         case 5:

@@ -8,7 +8,6 @@ using System.Windows.Navigation;
 using System.Windows.Interop;
 using Telerik.Windows;
 using Microsoft.Win32;
-using WputImageResizer;
 using System.Reflection;
 using WpfPageTransitions;
 using System.Security.Cryptography;
@@ -21,7 +20,6 @@ using System.Windows.Resources;
 using System.ComponentModel;
 using System.Net.NetworkInformation;
 using EO.WebBrowser;
-using EO.Base.Ini;
 
 
 namespace DalvaZa

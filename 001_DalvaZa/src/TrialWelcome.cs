@@ -10,7 +10,6 @@ using System.Drawing;
 using System.Windows.Interop;
 using Telerik.Windows;
 using Microsoft.Win32;
-using WputImageResizer;
 using System.Reflection;
 
 namespace DalvaZa

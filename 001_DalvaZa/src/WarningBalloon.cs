@@ -4,7 +4,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Interop;
 using Telerik.Windows;
 using Microsoft.Win32;
-using WputImageResizer;
 
 namespace DalvaZa
 {

@@ -5,16 +5,12 @@ using Amazon.S3;
 using Amazon.S3.Model;
 using Amazon.SecurityToken;
 using Amazon.SecurityToken.Model;
-using DalvaZa.Connectivity;
-using DalvaZa.Security;
-using Security;
 using System;
 using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Controls;
-using System.Windows.Media.Shapes;
 using System.Windows.Navigation;
 using System.Windows.Threading;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -23,7 +19,6 @@ using System.Diagnostics;
 using System.ComponentModel;
 using System.Security.AccessControl;
 using System.Security.Principal;
-using DalvaZa.Backup_Logic;
 
 namespace DalvaZa.Pages
 {

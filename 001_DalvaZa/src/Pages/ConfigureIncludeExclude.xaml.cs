@@ -14,7 +14,6 @@ using Amazon.S3;
 using Amazon.S3.Model;
 using Telerik.Windows.Controls;
 using DalvaZa;
-using DalvaZa.Common;
 
 namespace DalvaZa.Pages
 {
@@ -400,12 +399,11 @@ namespace DalvaZa.Pages
                 var finished = false;
                 // The "/" delimiter makes S3 return only top-level prefixes in CommonPrefixes
                 // instead of every object key.
-                var s3Request = new ListObjectsRequest().WithBucketName(MainWindow.activeBucket.Source).WithDelimiter("/");
+                var s3Request = new ListObjectsRequest { BucketName = MainWindow.activeBucket.Source, Delimiter = "/" };
 
                 do
                 {
-                    using (var response = _weldatoS3ClientZZ.ListObjects(s3Request)
-                        )
+                    var response = _weldatoS3ClientZZ.ListObjects(s3Request);
                     {
                         var folders = response.CommonPrefixes;
                         // Folders are added in parallel, so List<T> is only touched under the lock

@@ -474,7 +474,7 @@ namespace DalvaZa.Pages
                 {
                     // Creating the folder throws when it already exists. The exception is ignored
                     // so the existing folder is reused.
-                    scheduleService.RootFolder.CreateFolder("DalvaZa", null);
+                    scheduleService.RootFolder.CreateFolder("DalvaZa", (System.Security.AccessControl.GenericSecurityDescriptor)null);
                 }
                 catch (Exception exceptor)
                 {

@@ -53,7 +53,7 @@ namespace DalvaZa.Pages
             SetBackupTarget();
             // DEFAULT mode is read-only. Every other wizard mode makes the type and target
             // editable.
-            if (MainWindow.wizardMode == MainWindow.wizardModeEnum.DEFAULT) { ReadOnlyMode(); } else { EditMode(); }
+            if (MainWindow.wizardMode == MainWindow.wizardModeEnum.READONLY) { ReadOnlyMode(); } else { EditMode(); }
             CheckWizardModeForStatusBar();
         }
 
@@ -86,7 +86,7 @@ namespace DalvaZa.Pages
         {
             // DEFAULT mode hides and shrinks Save and Cancel and disables the bucket list. Other
             // modes show Cancel but leave Save as it is.
-            if (MainWindow.wizardMode == MainWindow.wizardModeEnum.DEFAULT)
+            if (MainWindow.wizardMode == MainWindow.wizardModeEnum.READONLY)
             {
                 btnSave.Visibility = System.Windows.Visibility.Hidden;
                 btnSave.Width = MainWindow.buttonWidthHide;
@@ -292,7 +292,7 @@ namespace DalvaZa.Pages
                 return;
             }
             // Selection changes are ignored in DEFAULT mode, where the list is also disabled.
-            if (MainWindow.wizardMode == MainWindow.wizardModeEnum.DEFAULT) { return; }
+            if (MainWindow.wizardMode == MainWindow.wizardModeEnum.READONLY) { return; }
             using (new WaitCursor())
             {
                 this.SelectionChangedBucketListPartII();

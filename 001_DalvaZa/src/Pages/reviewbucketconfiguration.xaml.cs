@@ -14,7 +14,7 @@ namespace DalvaZa.Pages
         /// </summary>
         private void CheckWizardModeForStatusBar()
         {
-            if (MainWindow.wizardMode == MainWindow.wizardModeEnum.VIEW)
+            if (MainWindow.wizardMode == MainWindow.wizardModeEnum.READONLY)
             {
                 btnSave.Visibility = Visibility.Collapsed;
                 btnSave.Width = MainWindow.buttonWidthHide;
@@ -66,12 +66,57 @@ namespace DalvaZa.Pages
         /// </summary>
         void Base_Loaded(object sender, RoutedEventArgs e)
         {
+            ShowActiveBucket();
 
             CheckWizardModeForStatusBar();
             mainWindow.hidebusy();
         }
 
         MainWindow mainWindow = (MainWindow)Application.Current.MainWindow;
+
+        /// <summary>
+        /// Shows the line item under review, with the same values that ConfigureSource and
+        /// ConfigureIncludeExclude show.
+        /// </summary>
+        private void ShowActiveBucket()
+        {
+            Bucket bucket = MainWindow.activeBucket;
+
+            if (bucket == null)
+            {
+                return;
+            }
+
+            Source.Content = "Source: " + bucket.Source;
+            BackupType.Content = "Backup Type: " + (bucket.Sync ? "Synchronized" : bucket.Snapshot ? "Snapshot" : "Cumulative");
+            TargetFolder.Content = "Target Folder: " + bucket.Destination;
+
+            bool bExclude = bucket.ExcludeFolders != null && bucket.ExcludeFolders.Trim().Length > 0;
+            bool bInclude = bucket.FolderSubset != null && bucket.FolderSubset.Trim().Length > 0;
+
+            radioExclude.IsChecked = bExclude && !bInclude;
+            radioInclude.IsChecked = bInclude;
+            radioBackupEverything.IsChecked = !bExclude && !bInclude;
+
+            if (bInclude)
+            {
+                ExcludedFolders.Content = bucket.FolderSubsetPlusRootFiles ? "Included Folders (and root files):" : "Included Folders:";
+                ExcludeFolders.Content = bucket.FolderSubset;
+            }
+            else if (bExclude)
+            {
+                ExcludedFolders.Content = "Excluded Folders:";
+                ExcludeFolders.Content = bucket.ExcludeFolders;
+            }
+
+            try
+            {
+                SourceRegion.Content = "Source Region: " + MainWindow.GetBucketRegion(bucket.Source);
+            }
+            catch (System.Exception)
+            {
+            }
+        }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
