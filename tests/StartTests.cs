@@ -9,7 +9,7 @@ namespace DalvaZa.Tests
     /// <summary>dalvaza.exe started as the batch file starts it, with a HOME of its own (registry and %APPDATA%).</summary>
     public class StartTests
     {
-        private static string RunEngine(string home, out string errorLogFolder)
+        internal static string RunEngine(string home, out string errorLogFolder)
         {
             string appData = home + "\\.config\\DalvaZa";
             errorLogFolder = appData + "\\logs\\errors";
@@ -18,7 +18,8 @@ namespace DalvaZa.Tests
             Directory.CreateDirectory(jobs.Replace('\\', '/'));
             File.WriteAllText(jobs.Replace('\\', '/') + "/nightly.xml", "<buckets><bucket Source=\"src\" Destination=\"dst\" Sync=\"false\" /></buckets>");
 
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dalvaza.exe");
+            string configuration = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name;
+            string exe = Path.Combine(S3Fixture.RepoRoot, "002_DalvaZa", "bin", configuration, "net48", "dalvaza.exe");
             string[] args = { jobs + "\\nightly.xml", appData + "\\keys.xml", "AK", "SK", "myalias", Path.GetDirectoryName(exe), errorLogFolder, completed, "", "false" };
             var start = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
             {
@@ -27,6 +28,7 @@ namespace DalvaZa.Tests
                 RedirectStandardError = true
             };
             start.EnvironmentVariables["HOME"] = home;
+            start.EnvironmentVariables["XDG_CONFIG_HOME"] = home + "/.config";
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
             using (Process engine = Process.Start(start))
             {
@@ -36,7 +38,7 @@ namespace DalvaZa.Tests
             }
         }
 
-        private static string NewHome()
+        internal static string NewHome()
         {
             return Path.Combine(Path.GetTempPath(), "dalvaza-home-" + Guid.NewGuid().ToString("N"));
         }
