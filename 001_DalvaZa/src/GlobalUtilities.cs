@@ -29,6 +29,8 @@ namespace DalvaZa
         private static string regionsPath = string.Empty;
         internal static string logsPathErrors = string.Empty;
         internal static string logsPathCompletedJobs = string.Empty;
+        internal static string logsPathErrorsENSProcessed = string.Empty;
+        internal static string logsPathCompletedJobsENSProcessed = string.Empty;
         internal static string encryptionKeyPath = string.Empty;
         internal static List<DalvaZa.APP_CODE.AWSRegion> theRegions = new List<APP_CODE.AWSRegion>();
 
@@ -390,6 +392,10 @@ namespace DalvaZa
                 logsPath = appDataFolderRoot + "\\logs\\";
                 logsPathCompletedJobs = appDataFolderRoot + "\\logs\\completed";
                 logsPathErrors = appDataFolderRoot + "\\logs\\errors";
+                // Posted reports are filed one level below the scanned folders, which
+                // Directory.GetFiles does not list.
+                logsPathErrorsENSProcessed = logsPathErrors + "\\ensprocessed";
+                logsPathCompletedJobsENSProcessed = logsPathCompletedJobs + "\\ensprocessed";
 
                 jobsPath = appDataFolderRoot + "\\jobs\\";
                 batchPath = appDataFolderRoot + "\\batch\\";
@@ -581,6 +587,15 @@ namespace DalvaZa
                 var message = crX.Message;
             }
         }
+        /// <summary>
+        /// Creates the folders that the notifiers file their posted reports into.
+        /// </summary>
+        internal static void EnsureENSFoldersExist()
+        {
+            Directory.CreateDirectory(logsPathErrorsENSProcessed);
+            Directory.CreateDirectory(logsPathCompletedJobsENSProcessed);
+        }
+
         internal static void CheckForRegionsFile()
         {
             bool isKeyPath = File.Exists(regionsPath);

@@ -29,6 +29,9 @@ using EO.WebBrowser;
 using System.Threading;
 
 using System.Security.Cryptography;
+using CyteBex;
+using GlobalUtilities = DalvaZa.GlobalUtilities;
+
 namespace SolveRa
 {
     /// <summary>

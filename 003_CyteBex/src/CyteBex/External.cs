@@ -7,6 +7,8 @@ using Microsoft.Win32;
 using System.Runtime.InteropServices;
 using System.Xml.Linq;
 
+using GlobalUtilities = DalvaZa.GlobalUtilities;
+
 namespace CyteBex
 {
     /// <summary>

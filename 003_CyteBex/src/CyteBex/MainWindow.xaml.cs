@@ -13,6 +13,8 @@ using System.Xml.Xsl;
 using System.IO;
 using System.Windows.Threading;
 
+using GlobalUtilities = DalvaZa.GlobalUtilities;
+
 namespace CyteBex
 {
     public partial class MainWindow : Window
