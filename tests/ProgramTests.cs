@@ -11,7 +11,7 @@ namespace DalvaZa.Tests
     /// (Mono takes it from XDG_CONFIG_HOME), and read back as the program and the engine read them.
     /// </summary>
     [Collection("s3")]
-    public class ProgramTests
+    public class ProgramTests : IDisposable
     {
         private readonly string home = StartTests.NewHome();
         private readonly GlobalUtilities globalUtil = new GlobalUtilities();
@@ -22,6 +22,11 @@ namespace DalvaZa.Tests
             GlobalUtilities.NotificationEmail = null;
             GlobalUtilities.IsBalloonToggleChecked = false;
             GlobalUtilities.CreateAppData();
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(home, true);
         }
 
         [Fact]
@@ -95,6 +100,23 @@ namespace DalvaZa.Tests
             globalUtil.UpdateApprovedEmails("owner@mail.example", "machine-1");
             Assert.True(globalUtil.DoesApprovedEmailExist(GlobalUtilities.Encrypt("owner@mail.example")));
             Assert.False(globalUtil.DoesApprovedEmailExist(GlobalUtilities.Encrypt("other@mail.example")));
+        }
+
+        [Fact]
+        public void PostedReportsAreFiledWhereTheNotifiersDoNotRescan()
+        {
+            GlobalUtilities.EnsureENSFoldersExist();
+            string[] scanned = { GlobalUtilities.logsPathErrors, GlobalUtilities.logsPathCompletedJobs };
+            string[] filed = { GlobalUtilities.logsPathErrorsENSProcessed, GlobalUtilities.logsPathCompletedJobsENSProcessed };
+
+            for (int i = 0; i < 2; i++)
+            {
+                File.WriteAllText(scanned[i] + "\\report.xml", "<root />");
+                File.Move(scanned[i] + "\\report.xml", filed[i] + "\\report.xml");
+
+                Assert.Empty(Directory.GetFiles(scanned[i]));
+                Assert.Single(Directory.GetFiles(filed[i]));
+            }
         }
     }
 }
