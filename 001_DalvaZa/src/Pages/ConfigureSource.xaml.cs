@@ -51,7 +51,7 @@ namespace DalvaZa.Pages
             showHyperLink();
             SetBackupType();
             SetBackupTarget();
-            // DEFAULT mode is read-only. Every other wizard mode makes the type and target
+            // READONLY mode is read-only. Every other wizard mode makes the type and target
             // editable.
             if (MainWindow.wizardMode == MainWindow.wizardModeEnum.READONLY) { ReadOnlyMode(); } else { EditMode(); }
             CheckWizardModeForStatusBar();
@@ -84,7 +84,7 @@ namespace DalvaZa.Pages
 
         private void CheckWizardModeForStatusBar()
         {
-            // DEFAULT mode hides and shrinks Save and Cancel and disables the bucket list. Other
+            // READONLY mode hides and shrinks Save and Cancel and disables the bucket list. Other
             // modes show Cancel but leave Save as it is.
             if (MainWindow.wizardMode == MainWindow.wizardModeEnum.READONLY)
             {
@@ -291,7 +291,7 @@ namespace DalvaZa.Pages
                 mainWindow.LoadWizardPage(1);
                 return;
             }
-            // Selection changes are ignored in DEFAULT mode, where the list is also disabled.
+            // Selection changes are ignored in READONLY mode, where the list is also disabled.
             if (MainWindow.wizardMode == MainWindow.wizardModeEnum.READONLY) { return; }
             using (new WaitCursor())
             {

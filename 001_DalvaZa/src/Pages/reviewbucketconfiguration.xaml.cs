@@ -9,7 +9,7 @@ namespace DalvaZa.Pages
     public partial class ReviewBucketConfiguration : UserControl
     {
         /// <summary>
-        /// VIEW mode collapses Save and Cancel and also shrinks them to the hide size. Every other
+        /// READONLY mode collapses Save and Cancel and also shrinks them to the hide size. Every other
         /// mode restores them. The status label always mirrors WizardStatus afterwards.
         /// </summary>
         private void CheckWizardModeForStatusBar()
