@@ -328,11 +328,11 @@ namespace DalvaZa
                     // write the alias to dalvaza config file
                     if (MainWindow.targetBackupBucket != null && MainWindow.targetBackupBucket.Length > 0
                        && MainWindow.regionNameBackupBucket != null && MainWindow.regionNameBackupBucket.Length > 0
-                       && MainWindow.locationConstraintBackupBucket != null && MainWindow.locationConstraintBackupBucket.Length > 0)
+                       && MainWindow.locationConstraintBackupBucket != null)
                     {
-                        // The global-bucket writer is used only when target bucket, region and
-                        // location constraint are all non-empty. Otherwise the alias is written
-                        // without them.
+                        // The global-bucket writer is used only when target bucket and region are
+                        // non-empty and a location constraint is known (US Standard's is empty).
+                        // Otherwise the alias is written without them.
                         globalUtil.UpdateAliasWithGlobalBucket(txtAWSAccessKey.Text.Trim(), txtAmazonSecretKey.Password.Trim(), lastGoodLogin.Trim(), txtPassword.Password.Trim(), MainWindow.targetBackupBucket, MainWindow.regionNameBackupBucket, MainWindow.locationConstraintBackupBucket);
                     }
                     else

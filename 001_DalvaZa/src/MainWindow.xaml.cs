@@ -1748,9 +1748,9 @@ namespace DalvaZa
                 {
                 }
 
-                // The finally block always sets the alias field to this captured combo text,
-                // whichever branch runs below.
-                rollbackAlias = comboAliases.Text;
+                // The loaded alias, taken before the combo's new pick is answered; Cancel goes back
+                // to it.
+                rollbackAlias = alias;
 
                 // Cleared before the question box so the balloon does not sit over it.
                 this.PopBalloon();
@@ -1817,8 +1817,7 @@ namespace DalvaZa
 
                 if (x) // cancel gets us here
                 {
-                    alias = Application.Current.Resources["Alias"].ToString();
-                    aliasPassword = Application.Current.Resources["PW"].ToString();
+                    alias = rollbackAlias;
 
                     if (alias != null)
                     {
@@ -1919,10 +1918,6 @@ namespace DalvaZa
             {
                 string yy = zz.Message;
             }
-            finally
-            {
-                alias = rollbackAlias;
-            }  
         }
 
         /// <summary>

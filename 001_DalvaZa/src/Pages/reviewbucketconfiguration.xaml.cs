@@ -132,7 +132,9 @@ namespace DalvaZa.Pages
                 return;
             }
 
-            // Back to read only
+            // Back to read only, with the line item as it was before the edit
+            MainWindow.activeBucket = mainWindow.rollbackActiveBucket;
+            ShowActiveBucket();
             mainWindow.SetWizardReadOnly();
             MainWindow.WizardStatus = string.Empty;
             // Re-applies the buttons and status for the mode that SetWizardReadOnly leaves.
@@ -142,6 +144,11 @@ namespace DalvaZa.Pages
 
         private void btnWizNext_Click(object sender, RoutedEventArgs e)
         {
+            // The next page's button is disabled while a line item is added or edited.
+            if (mainWindow.IsWizardActive())
+            {
+                return;
+            }
 
             mainWindow.clickWizardButtonsForNextPrev(3, true);
         }
@@ -197,6 +204,7 @@ namespace DalvaZa.Pages
             {         
                 mainWindow.SetWizardReadOnly();
                 MainWindow.WizardStatus = string.Empty;
+                mainWindow.JobsListSupreme_SelectionChangedCompleted();
                 CheckWizardModeForStatusBar();
 
                
