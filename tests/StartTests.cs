@@ -6,7 +6,7 @@ using Xunit;
 
 namespace DalvaZa.Tests
 {
-    /// <summary>dalvaza.exe started as the batch file starts it, with a HOME of its own (registry and %APPDATA%).</summary>
+    /// <summary>weldato.exe started as the batch file starts it, with a HOME of its own (registry and %APPDATA%).</summary>
     public class StartTests
     {
         internal static string RunEngine(string home, out string errorLogFolder)
@@ -19,7 +19,7 @@ namespace DalvaZa.Tests
             File.WriteAllText(jobs.Replace('\\', '/') + "/nightly.xml", "<buckets><bucket Source=\"src\" Destination=\"dst\" Sync=\"false\" /></buckets>");
 
             string configuration = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name;
-            string exe = Path.Combine(S3Fixture.RepoRoot, "002_DalvaZa", "bin", configuration, "net48", "dalvaza.exe");
+            string exe = Path.Combine(S3Fixture.RepoRoot, "bin", configuration, "weldato.exe");
             string[] args = { jobs + "\\nightly.xml", appData + "\\keys.xml", "AK", "SK", "myalias", Path.GetDirectoryName(exe), errorLogFolder, completed, "", "false" };
             var start = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
             {

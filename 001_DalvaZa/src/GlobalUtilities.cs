@@ -224,8 +224,8 @@ namespace DalvaZa
                     tw.WriteLine("cd " + executableLocation.ToString());
 
                     // Every value is wrapped in double quotes so paths with spaces stay one
-                    // argument. The positions must match what dalvaza.exe reads.
-                    tw.WriteLine(string.Format("dalvaza.exe \"{0}\" \"{1}\" \"{2}\" \"{3}\" \"{4}\" \"{5}\" \"{6}\" \"{7}\" \"{8}\" \"{9}\"",
+                    // argument. The positions must match what weldato.exe reads.
+                    tw.WriteLine(string.Format("weldato.exe \"{0}\" \"{1}\" \"{2}\" \"{3}\" \"{4}\" \"{5}\" \"{6}\" \"{7}\" \"{8}\" \"{9}\"",
                                  accesskey, secretkey, backupJobName, extraParam, runAt,
                                  executableLocation, filePathz, desiredStorageClass, secretKeyz, password));//end of batchfile...
                 }
