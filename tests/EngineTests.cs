@@ -15,6 +15,7 @@ namespace DalvaZa.Tests
     internal class Engine : weldato
     {
         internal readonly StringWriter CompletedLog = new StringWriter();
+        internal readonly StringWriter ErrorLog = new StringWriter();
 
         internal Engine(AmazonS3Client client, string globalBucket, string destination, bool snapshot = false, string stamp = "")
         {
@@ -24,7 +25,7 @@ namespace DalvaZa.Tests
             typeof(weldato).GetField("bSnapshotMode", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, snapshot);
             typeof(weldato).GetField("stamp", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, stamp);
             myCompletedListener = new TextWriterTraceListener(CompletedLog);
-            myErrorListener = new TextWriterTraceListener(new StringWriter());
+            myErrorListener = new TextWriterTraceListener(ErrorLog);
         }
 
         internal void Copy(string source, string destination)
@@ -76,6 +77,10 @@ namespace DalvaZa.Tests
             second.Copy(source, "job1");
             Assert.Contains("<entry>Copied: 0 object(s)</entry>", second.CompletedLog.ToString());
             Assert.Contains("<entry>Identical objects skipped: 2</entry>", second.CompletedLog.ToString());
+
+            var missing = new Engine(s3.Client(), backup, "job1");
+            missing.Copy("missing-" + source, "job1");
+            Assert.Contains("<exception>Exception Encountered Msg:", missing.ErrorLog.ToString());
         }
 
         [Fact]
@@ -117,6 +122,13 @@ namespace DalvaZa.Tests
             new Engine(s3.Client(), backup, "snap", true, "20261218113000").Copy(source, "snap");
 
             Assert.Equal(new[] { "snap/20261218113000/a.txt" }, Keys(backup));
+
+            s3.Client().PutObject(new PutObjectRequest { BucketName = source, Key = "b.txt", ContentBody = "b" });
+            new Engine(s3.Client(), backup, "snap", true, "20261219113000").Copy(source, "snap");
+            s3.Client().DeleteObject(new DeleteObjectRequest { BucketName = source, Key = "b.txt" });
+
+            Assert.Equal(1, weldato.WeldatoKotoCopySync(source, "snap", null, string.Empty, "true", null, null));
+            Assert.Equal(new[] { "snap/20261218113000/a.txt", "snap/20261219113000/a.txt" }, Keys(backup));
         }
 
         [Fact]

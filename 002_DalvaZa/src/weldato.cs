@@ -8,6 +8,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Xml.Linq;
@@ -1233,6 +1234,7 @@ namespace DalvaZa
             return sReturnValue;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         internal static void WriteToCustomErrorLog(string msg)
         {
             try
@@ -1841,6 +1843,8 @@ namespace DalvaZa
                     {
                         string exMesg = ex.Message;
                         WriteToConsole(exMesg);
+                        WriteToCustomErrorLog("Exception Encountered Msg: " + exMesg);
+                        break;
                     }
 
                     Parallel.ForEach(listObjectsresponse.S3Objects, obj =>
@@ -1905,6 +1909,12 @@ namespace DalvaZa
 
             int len1 = Convert.ToString(dBucky.Trim() + "/").Length;
             string truKey = obj.Key.Remove(0, len1);
+
+            // A snapshot key holds its stamp folder after the destination, which the source key lacks.
+            if (bSnapshotMode)
+            {
+                truKey = truKey.Substring(truKey.IndexOf('/') + 1);
+            }
 
             getObjectMetaDataRequest.BucketName = sourceBucket;
             getObjectMetaDataRequest.Key = truKey;
