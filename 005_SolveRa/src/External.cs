@@ -58,6 +58,9 @@ namespace SolveRa
                                 try
                                 {
                                     String htmlFilename = xmlFilename.Replace(".xml", ".html");
+                                    // A same-named report filed earlier is replaced, so the move
+                                    // does not fail on it.
+                                    File.Delete(GlobalUtilities.logsPathCompletedJobsENSProcessed + "\\" + Path.GetFileName(htmlFilename));
                                     File.Move(htmlFilename, GlobalUtilities.logsPathCompletedJobsENSProcessed + "\\" + Path.GetFileName(htmlFilename));
                                 }
                                 catch (Exception tEx)
@@ -67,6 +70,7 @@ namespace SolveRa
 
                                 try
                                 {
+                                    File.Delete(GlobalUtilities.logsPathCompletedJobsENSProcessed + "\\" + Path.GetFileName(xmlFilename));
                                     File.Move(xmlFilename, GlobalUtilities.logsPathCompletedJobsENSProcessed + "\\" + Path.GetFileName(xmlFilename));
                                     MainWindow.notificationstackcompleted.Remove(item);
                                 }
@@ -134,7 +138,8 @@ namespace SolveRa
             }
             finally
             {
-                if (MainWindow.notificationstackcompleted == null || MainWindow.notificationstackcompleted.Count < 1)
+                bNothingQueued = MainWindow.notificationstackcompleted == null || MainWindow.notificationstackcompleted.Count < 1;
+                if (bNothingQueued)
                 {
                     m_mainWindow.RequestSQSProcessing();
                 }
@@ -142,11 +147,21 @@ namespace SolveRa
         }
 
         /// <summary>
+        /// Set by each folder scan; true when it queued no report, so the files left in the folder
+        /// are ones that scan cannot post.
+        /// </summary>
+        private static bool bNothingQueued = false;
+
+        /// <summary>
         /// Copies the ens (decrypted), mguid and jname attributes of the report's entries into
-        /// MainWindow.
+        /// MainWindow, cleared first so a report without them never takes the previous report's.
         /// </summary>
         private static void GetENSEntryTagValuesFromXMLFile(string fileName)
         {
+            MainWindow.email = string.Empty;
+            MainWindow.machineGUI = string.Empty;
+            MainWindow.jName = string.Empty;
+
             try
             {
                 foreach (XElement entry in XDocument.Load(fileName).Root.Elements())
@@ -177,11 +192,12 @@ namespace SolveRa
         }
 
         /// <summary>
-        /// Shutdown is deferred while any file remains in the completed folder.
+        /// Shutdown is deferred while any file remains in the completed folder, unless the last
+        /// scan queued none of them.
         /// </summary>
         private static void ShutItDownExternal()
         {
-            if (Directory.GetFiles(GlobalUtilities.logsPathCompletedJobs).Length > 0)
+            if (Directory.GetFiles(GlobalUtilities.logsPathCompletedJobs).Length > 0 && !bNothingQueued)
             {
                 ProcessCompletedHDFolder();
             }

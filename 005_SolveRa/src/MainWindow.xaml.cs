@@ -86,16 +86,23 @@ namespace SolveRa
           
 
 
-            // Index 0 is the executable path. Indexes 1 to 5 are required, and fewer arguments
-            // throw here, outside any try.
+            // Index 0 is the executable path. Indexes 1 to 5 are positional; with fewer arguments
+            // the missing values stay empty.
             string[] arguments = Environment.GetCommandLineArgs();
-            email = arguments[1];//theEmail
-            errorPath = arguments[2];
-            completedPath = arguments[3];
+            try
+            {
+                email = arguments[1];//theEmail
+                errorPath = arguments[2];
+                completedPath = arguments[3];
 
-            machineGUI = arguments[4];
+                machineGUI = arguments[4];
 
-            jName = arguments[5];
+                jName = arguments[5];
+            }
+            catch (Exception)
+            {
+
+            }
 
             try
             {

@@ -84,6 +84,7 @@ namespace CyteBex
                                     // filed.
                                     String htmlFilename = xmlFilename.Replace(".xml", ".html");
                                     String htmlDestPathErr = GlobalUtilities.logsPathErrorsENSProcessed + "\\" + Path.GetFileName(htmlFilename);
+                                    File.Delete(htmlDestPathErr);
                                     File.Move(htmlFilename, htmlDestPathErr);
                                 }
                                 catch (Exception tEx)
@@ -94,6 +95,9 @@ namespace CyteBex
 
                                 try
                                 {
+                                    // A same-named report filed earlier is replaced, so the move
+                                    // does not fail on it.
+                                    File.Delete(xmlDestPathErr);
                                     File.Move(xmlFilename, xmlDestPathErr);
                                     // The entry leaves the stack only if its xml moved; on a
                                     // failed move it stays queued and is posted again next round.
@@ -196,12 +200,19 @@ namespace CyteBex
             }
             finally
             {
-                if (MainWindow.notificationstackerrors == null || MainWindow.notificationstackerrors.Count < 1)
+                bNothingQueued = MainWindow.notificationstackerrors == null || MainWindow.notificationstackerrors.Count < 1;
+                if (bNothingQueued)
                 {
                     m_mainWindow.RequestSQSProcessing();
                 }
             }
         } //private static void ProcessErrorHDFolder()
+
+        /// <summary>
+        /// Set by each folder scan; true when it queued no report, so the files left in the folder
+        /// are ones that scan cannot post.
+        /// </summary>
+        private static bool bNothingQueued = false;
 
         /// <summary>
         /// Walks two levels below the root and copies the first ens, mguid and jname attributes
@@ -214,6 +225,11 @@ namespace CyteBex
             Boolean bEmailFound = false;
             Boolean bmachineGUI = false;
             Boolean bjName = false;
+
+            // Cleared first, so a report without these entries never takes the previous report's.
+            MainWindow.email = String.Empty;
+            MainWindow.machineGUI = String.Empty;
+            MainWindow.jName = String.Empty;
 
             try
             {
@@ -274,13 +290,13 @@ namespace CyteBex
 
         /// <summary>
         /// Shutdown is deferred while any file remains in the error folder, so reports are
-        /// processed before exit; this includes files that are not .xml.
+        /// processed before exit, unless the last scan queued none of them.
         /// </summary>
         private static void ShutItDownExternal()
         {
             String logErrDirPath = GlobalUtilities.logsPathErrors;
             String[] dirs_logerrors = Directory.GetFiles(logErrDirPath);
-            if (dirs_logerrors.Length > 0)
+            if (dirs_logerrors.Length > 0 && !bNothingQueued)
             {
                 ProcessErrorHDFolder();
             }

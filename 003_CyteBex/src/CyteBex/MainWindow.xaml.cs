@@ -43,14 +43,19 @@ namespace CyteBex
                 System.Windows.MessageBox.Show(exception.Message);
             }
             // args[0] is the program path and the five values after it are positional. With fewer
-            // than six entries this throws IndexOutOfRangeException, and nothing in the
-            // constructor catches it.
+            // than six entries the missing values stay empty.
             string[] args = Environment.GetCommandLineArgs();
-            email = args[1];
-            errorPath = args[2];
-            completedPath = args[3];
-            machineGUI = args[4];
-            jName = args[5];
+            try
+            {
+                email = args[1];
+                errorPath = args[2];
+                completedPath = args[3];
+                machineGUI = args[4];
+                jName = args[5];
+            }
+            catch (Exception)
+            {
+            }
 
             // This method has an empty body, so no shutdown timer is armed here.
             // SyncOnTimerBalloonProduction is the one that starts it.
