@@ -146,6 +146,8 @@ namespace DalvaZaLauncher
 
       internal void CheckForUpdates()
       {
+         // Set once the up-to-date branch arms its delayed close, which then shuts down instead.
+         bool bDelayedClose = false;
          try
          {
             //Manifest for version control/updates
@@ -157,6 +159,12 @@ namespace DalvaZaLauncher
                theReturn = GetDalvaZaManifest();
                if (theReturn == null || theReturn.Count < 1)
                {
+                  //No manifest (e.g. offline): just launch DalvaZa and exit
+                  try
+                  {
+                     System.Diagnostics.Process.Start("DalvaZa.exe");
+                  }
+                  catch (Exception er3) { er3.Message.ToString(); }
                   ShutItDown(); return;
                }
             }
@@ -225,7 +233,7 @@ namespace DalvaZaLauncher
             }
 
 
-            if (!runUpdater)
+            if (!runUpdater && !theReturn.Any(z => z.IsNextVersionAvailable.Equals("true")))
             {
                //Just Launch DalvaZa and exit
                try
@@ -323,6 +331,7 @@ namespace DalvaZaLauncher
                   test.DoWork += (object s, System.ComponentModel.DoWorkEventArgs ev) => MainWindow.ShowProgressEmptyStaticMethodTrick(10000); //1000 = 1 sec
                   test.RunWorkerCompleted += (object s, System.ComponentModel.RunWorkerCompletedEventArgs ev) => ShutItDown();
                   test.RunWorkerAsync();
+                  bDelayedClose = true;
                }
                catch (Exception error)
                { PassException(error); }
@@ -335,7 +344,10 @@ namespace DalvaZaLauncher
          }
          finally
          {
-            ShutItDown();
+            if (!bDelayedClose)
+            {
+               ShutItDown();
+            }
          }
       }
 
