@@ -144,6 +144,10 @@ namespace DalvaZaUpdater
         #region "Check for Updates"
         internal void CheckForUpdates()
         {
+            // isOpen stops the launch of a second DalvaZa; closeLater leaves the close to the
+            // delayed one.
+            var isOpen = false;
+            var closeLater = false;
 
             try
             {
@@ -268,14 +272,18 @@ namespace DalvaZaUpdater
                                 if (!check.Localversion.Equals(check.Fileversion))
                                 {
                                     //process isn't open
-                                    var isOpen = CheckIfProcessRunning(check.Name);
+                                    isOpen = CheckIfProcessRunning(check.Name);
                                     if(isOpen)
                                     {
                                         ShutItDown();
                                         return;
                                     }
 
-                                    OverlayUpdate(check.Name, check.LocalPath);
+                                    if (!OverlayUpdate(check.Name, check.LocalPath))
+                                    {
+                                        ShutItDown();
+                                        return;
+                                    }
                                 }
                             }
                             fizzylifter.Visibility = System.Windows.Visibility.Hidden;
@@ -305,6 +313,7 @@ namespace DalvaZaUpdater
                                 ShutItDown();
                             };
                             bg.RunWorkerAsync();
+                            closeLater = true;
 
                         }
                         catch (Exception e)
@@ -327,13 +336,19 @@ namespace DalvaZaUpdater
             {
                 try
                 {
-                    Process.Start("DalvaZa.exe");
+                    if (!isOpen)
+                    {
+                        Process.Start("DalvaZa.exe");
+                    }
                 }
                 catch (Exception ex)
                 {
                     //it's all over.
                 }
-                ShutItDown();
+                if (!closeLater)
+                {
+                    ShutItDown();
+                }
             }
 
         }
@@ -350,7 +365,7 @@ namespace DalvaZaUpdater
             MessageBox.Show(msg, caption, button, icon);
         }
 
-        internal void OverlayUpdate(string exename,string localFilename)
+        internal bool OverlayUpdate(string exename,string localFilename)
         {
             var doContinue = true;
             try
@@ -383,7 +398,7 @@ namespace DalvaZaUpdater
                         if(ex.ToString().ToLower().IndexOf("unauthorized")> -1)
                         {
                             ShowErrorMessage("Unauthorized Exception", "You must run the updater with admin privileges or it cannot download to the installation directory.\n\nApp will now exit. Updates were not installed");
-                            return;
+                            return false;
                             
                         }
                         PassException(ex);
@@ -421,7 +436,7 @@ namespace DalvaZaUpdater
 
                 Thread.Sleep(1500);
             }
-
+            return doContinue;
         }
         internal void updateUpdater()
         {
