@@ -97,6 +97,10 @@ namespace DalvaZa.Tests
             Assert.Equal("owner@mail.example", GlobalUtilities.GetNotificationEmailSetting("NotificationEmail"));
             Assert.Equal("true", GlobalUtilities.GetBalloonToggleSetting("BalloonTipsOn"));
 
+            GlobalUtilities.UpdateAllUniqueKeysWithMGKey("machine-key");
+            Assert.Equal("owner@mail.example", GlobalUtilities.GetNotificationEmailSetting("NotificationEmail"));
+            Assert.Equal("true", GlobalUtilities.GetBalloonToggleSetting("BalloonTipsOn"));
+
             globalUtil.UpdateApprovedEmails("owner@mail.example", "machine-1");
             Assert.True(globalUtil.DoesApprovedEmailExist(GlobalUtilities.Encrypt("owner@mail.example")));
             Assert.False(globalUtil.DoesApprovedEmailExist(GlobalUtilities.Encrypt("other@mail.example")));

@@ -33,7 +33,7 @@ namespace DalvaZa
         {
             
 
-            return Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
         }
         /// <summary>
         /// Reports only the first inner exception and the outer one, then closes the app.

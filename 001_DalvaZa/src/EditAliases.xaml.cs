@@ -312,7 +312,6 @@ namespace DalvaZa
 
                 // check for valid AWS keypair
                 bool IsValidKeypair = this.TestForValidAWSKeypair(txtAWSAccessKey.Text.Trim(), txtAmazonSecretKey.Password.Trim());
-                // A keypair that authenticates but owns no buckets is also rejected here.
                 if (!IsValidKeypair)
                 {
                     this.ValidationErrorMessage("AWS server rejected your keypair." + "\n\n" + "Please ensure you have entered a valid access key and a valid secret key...");
@@ -365,6 +364,7 @@ namespace DalvaZa
                 catch (Exception ex)
                 {
                     string trace = ex.Message;
+                    this.ErrorMessage("Alias not saved", trace);
                 }
                  }
                 catch (Exception)
@@ -392,9 +392,9 @@ namespace DalvaZa
         }
 
         /// <summary>
-        /// Replaces the static client on every call. Returns true only when ListBuckets answers
-        /// with at least one bucket. Any exception, whether from a rejected key or a network
-        /// failure, yields false.
+        /// Replaces the static client on every call, disposing the previous one. Returns true when
+        /// ListBuckets answers, also with no buckets. Any exception, whether from a rejected key
+        /// or a network failure, yields false.
         /// </summary>
         private bool TestForValidAWSKeypair(string accesskey, string secretkey)
         {
@@ -404,11 +404,12 @@ namespace DalvaZa
              {
 
                 var opportunisticConfig = new Amazon.S3.AmazonS3Config();
+                if (_weldatoS3ClientZZ != null) { _weldatoS3ClientZZ.Dispose(); }
                 _weldatoS3ClientZZ = (Amazon.S3.AmazonS3Client)Amazon.AWSClientFactory.CreateAmazonS3Client(accesskey, secretkey);
 
                 Amazon.S3.Model.ListBucketsResponse response = _weldatoS3ClientZZ.ListBuckets();
 
-                if (response != null && response.Buckets.Count > 0)
+                if (response != null && response.Buckets != null)
                 {
                   IsValidKeypair = true;
                 }

@@ -28,6 +28,7 @@ namespace DalvaZa
 		public EditJobs(string title)
 		{
 			InitializeComponent();
+			Title = title;
 		}
 
 		/// <summary>
@@ -341,6 +342,7 @@ namespace DalvaZa
 				catch (Exception ez)
 				{
 					string x = ez.Message;
+					ErrorMessage("Exception Encountered", x);
 				}
 			}
 			catch (Exception) { }

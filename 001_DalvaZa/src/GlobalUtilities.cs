@@ -64,8 +64,8 @@ namespace DalvaZa
         #endregion
 
         /// <summary>
-        /// Reads the active job's batch file and returns true only when the last distinct word in
-        /// it is "true".
+        /// Reads the active job's batch file and returns true only when the last word in it is
+        /// "true".
         /// </summary>
         internal static bool IsStorageTypeRRS()
         {
@@ -90,9 +90,7 @@ namespace DalvaZa
                     // Splits on spaces, commas, dots, tabs and quotes, so the quoted arguments of
                     // the dalvaza line become separate words.
                     List<string> temp_list = new List<string>(filetext.Split(' ', ',', '.', '\t','"'));
-                    // Distinct keeps the first occurrence of each word. If the final word also
-                    // appears earlier in the file, the last entry is some other word.
-                    var cleanList = temp_list.Distinct().Where(s => !string.IsNullOrWhiteSpace(s)).ToList();
+                    var cleanList = temp_list.Where(s => !string.IsNullOrWhiteSpace(s)).ToList();
 
                     // An empty or blank file leaves the list empty, so the index below is -1. The
                     // catch then returns false.
@@ -534,8 +532,8 @@ namespace DalvaZa
         }
 
         /// <summary>
-        /// Rewrites the keys file with only the four keys and MGKey. BalloonTipsOn and
-        /// NotificationEmail are left out, so their readers get an empty string afterwards.
+        /// Rewrites the keys file with the four keys, MGKey, and the BalloonTipsOn and
+        /// NotificationEmail settings as the static fields hold them.
         /// </summary>
         internal static void UpdateAllUniqueKeysWithMGKey(String MGKey)
         {
@@ -574,6 +572,17 @@ namespace DalvaZa
 
                     // Encrypts the parameter, which hides the static field of the same name.
                     writer.WriteAttributeString("MGKey", Encrypt(MGKey));
+
+                    if (IsBalloonToggleChecked)
+                    {
+                        writer.WriteAttributeString("BalloonTipsOn", "true");
+                    }
+                    else
+                    {
+                        writer.WriteAttributeString("BalloonTipsOn", "false");
+                    }
+
+                    writer.WriteAttributeString("NotificationEmail", Encrypt(NotificationEmail));
 
                     writer.WriteEndElement();
                     writer.WriteEndDocument();
@@ -920,7 +929,7 @@ namespace DalvaZa
                             writer.WriteAttributeString("BalloonTipsOn", "false");
                         }
 
-                        writer.WriteAttributeString("EmailNotification", NotificationEmail);
+                        writer.WriteAttributeString("NotificationEmail", NotificationEmail);
 
                         writer.WriteEndElement();
                         writer.WriteEndDocument();

@@ -2104,10 +2104,9 @@ namespace DalvaZa
 
                 if (response != null)
                 {
-                    // A keypair counts as valid only when ListBuckets succeeds and returns at
-                    // least one bucket. A working keypair on an account with no buckets is
-                    // reported as invalid.
-                    if (response.Buckets.Count > 0)
+                    // A keypair counts as valid when ListBuckets succeeds, also on an account
+                    // with no buckets yet.
+                    if (response.Buckets != null)
                     {
                         bValidKeypair = true;
                     }
@@ -2205,8 +2204,8 @@ namespace DalvaZa
                         {
                             if (rollbackAlias.Length > 0)
                             {
-                                SetAliasComboBox();
                                 this.alias = rollbackAlias;
+                                SetAliasComboBox();
                                 PopulateGUIForAlias(this.alias);
                             }
                         }
@@ -3446,6 +3445,14 @@ namespace DalvaZa
                 // reached.
                 string theRegion = GetBucketRegionTextBoxValidationOneOff(targetBackupBucket);
 
+                // Null means the keypair was rejected, which the lookup has already reported.
+                if (theRegion == null)
+                {
+                    WizardSaveResult = false;
+                    WizardSaveFailMessage = "The AWS Credentials for this alias have been rejected by Amazon's servers.";
+                    return;
+                }
+
                 string yy = theRegion.ToString();
 
                 if (yy.Contains("AWS Error: The specified bucket does not exist"))
@@ -3515,6 +3522,14 @@ namespace DalvaZa
                 // The backup bucket is checked first, so a missing bucket stops the save before
                 // any stored line item changes.
                 string theRegion = GetBucketRegionTextBoxValidationOneOff(targetBackupBucket);
+
+                // Null means the keypair was rejected, which the lookup has already reported.
+                if (theRegion == null)
+                {
+                    WizardSaveResult = false;
+                    WizardSaveFailMessage = "The AWS Credentials for this alias have been rejected by Amazon's servers.";
+                    return;
+                }
 
                 string yy = theRegion.ToString();
 
@@ -4204,7 +4219,7 @@ namespace DalvaZa
 
                 if (response != null)
                 {
-                    if (response.Buckets.Count > 0)
+                    if (response.Buckets != null)
                     {
                         bValidKeypairValidation = true;
                     }

@@ -340,10 +340,6 @@ namespace DalvaZa.Pages
 
         private void btnEditLineItem_Click(object sender, RoutedEventArgs e)
         {
-            // The key fields are locked while a line item is being edited.
-            mainWindow.txtAmazonAccessKey.IsEnabled = false;
-            mainWindow.txtAmazonSecretKey.IsEnabled = false;
-
             Bucket selectedBucket = (Bucket)RadGridViewBucketsForJob.SelectedItem;
 
             if (MainWindow.activeBucket == null || selectedBucket == null || selectedBucket.Source == null)
@@ -351,6 +347,10 @@ namespace DalvaZa.Pages
                 mainWindow.ErrorMessage("No line item selected", "No line item selected.\n\nIf you wish to edit a line item please select it from the list first..");
                 return;
             }
+
+            // The key fields are locked while a line item is being edited.
+            mainWindow.txtAmazonAccessKey.IsEnabled = false;
+            mainWindow.txtAmazonSecretKey.IsEnabled = false;
 
             MainWindow.WizardStatus = String.Empty;
 
@@ -390,9 +390,6 @@ namespace DalvaZa.Pages
                 return;
             }
 
-            mainWindow.txtAmazonAccessKey.IsEnabled = false;
-            mainWindow.txtAmazonSecretKey.IsEnabled = false;
-
             Bucket selectedBucket = (Bucket)RadGridViewBucketsForJob.SelectedItem;
 
             if (MainWindow.activeBucket == null || selectedBucket == null || selectedBucket.Source == null)
@@ -400,6 +397,9 @@ namespace DalvaZa.Pages
                 mainWindow.ErrorMessage("No line item selected", "No line item selected.\n\nIf you wish to delete a line item please select it from the list first..");
                 return;
             }
+
+            mainWindow.txtAmazonAccessKey.IsEnabled = false;
+            mainWindow.txtAmazonSecretKey.IsEnabled = false;
 
             // WizardDelete runs off the UI thread. RunWorkerCompleted is raised back on the UI
             // thread, because the worker is started from it, so the completion handler can touch

@@ -243,12 +243,13 @@ namespace DalvaZa.Pages
         }
         /// <summary>
         /// Runs on the worker thread. It only records the lookup result in the static
-        /// errorMessages, and any exception is swallowed, which leaves the previous value in place.
+        /// errorMessages, cleared first so an exception never leaves the previous value in place.
         /// </summary>
         private void CheckBucketDetails()
         {
 
             string targetBucket = MainWindow.targetBackupBucket;
+            errorMessages = string.Empty;
 
             try
             {
@@ -566,7 +567,7 @@ namespace DalvaZa.Pages
 
 
 
-                        string bucketName = this.BucketTarget.Text;
+                        string bucketName = this.BucketTarget.Text.Trim().ToLower();
                         string regionName = string.Empty;
                         string locationConstraint = string.Empty;
                         string activeAlias = string.Empty;
@@ -842,7 +843,7 @@ namespace DalvaZa.Pages
         {
             using (WaitCursor wait = new WaitCursor())
             {
-                string bucketName = this.BucketTarget.Text;
+                string bucketName = this.BucketTarget.Text.Trim().ToLower();
                 string locationConstraint = this.comboValue.Content.ToString().Trim();
                 if (bucketName == null || bucketName.Length < 1)
                 {
@@ -865,7 +866,7 @@ namespace DalvaZa.Pages
 
                 this.comboValue.Content = this.comboRegions.SelectedValue;
                 regionName = this.comboRegions.Text;
-                string activeAlias = BucketTarget.Text;
+                string activeAlias = BucketTarget.Text.Trim().ToLower();
                 try
                 {
 

@@ -74,8 +74,8 @@ namespace DalvaZa.Pages
                 PopulateExcludeFolders();
                 // Exclude runs first and sets bExcludePopulationSkipInclude when it finds any
                 // folder, so a saved exclude list stays in the target list and is not replaced by
-                // the include list.
-                if(!bExcludePopulationSkipInclude){PopulateIncludeFolders();}
+                // the include list, unless GetLoaded checked the Include radio.
+                if(!bExcludePopulationSkipInclude || radioInclude.IsChecked == true){PopulateIncludeFolders();}
 
             }
             catch (Exception)
@@ -390,8 +390,9 @@ namespace DalvaZa.Pages
 
             //get list of buckets
             AmazonS3Config configS3 = new AmazonS3Config();
-            // The static client is replaced every time folders are listed, so all instances of
-            // this page share the last one created.
+            // The static client is replaced, and the previous one disposed, every time folders are
+            // listed, so all instances of this page share the last one created.
+            if (_weldatoS3ClientZZ != null) { _weldatoS3ClientZZ.Dispose(); }
             _weldatoS3ClientZZ = (AmazonS3Client)AWSClientFactory.CreateAmazonS3Client(gAccessKey, gSecretKey);
             
             try
@@ -452,6 +453,7 @@ namespace DalvaZa.Pages
                     aamazonS3Exception.ErrorCode.Equals("InvalidSecurity")))
                 {
                 }
+                mainWindow.ErrorMessage("Could not list folders", aamazonS3Exception.Message);
 
             }
 
@@ -674,7 +676,7 @@ namespace DalvaZa.Pages
 
             // When both lists are stored, only the one for the chosen radio is kept, so a saved
             // job never holds both an include and an exclude list.
-            if ((MainWindow.activeBucket.FolderSubset != null && MainWindow.activeBucket.FolderSubset.Length > 1) && (MainWindow.activeBucket.ExcludeFolders != null && MainWindow.activeBucket.ExcludeFolders.Length > 1))
+            if ((MainWindow.activeBucket.FolderSubset != null && MainWindow.activeBucket.FolderSubset.Length > 0) && (MainWindow.activeBucket.ExcludeFolders != null && MainWindow.activeBucket.ExcludeFolders.Length > 0))
             {
                 if (radioInclude.IsChecked == true)
                 {

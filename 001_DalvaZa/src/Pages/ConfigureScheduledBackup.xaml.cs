@@ -490,6 +490,8 @@ namespace DalvaZa.Pages
                 catch (Exception exceptor)
                 {
                     string ex = exceptor.Message;
+                    this.mainWindow.ErrorMessage("Scheduled task not created", ex);
+                    return;
                 }
             }
             finally

@@ -32,6 +32,9 @@ namespace DalvaZa.Pages
         private DispatcherTimer dispatcherTimer = new DispatcherTimer();
         private DispatcherTimer timer;
         private Bucket activeBucket;
+        // True while SetBackupType selects the stored type, so the selection does not rebuild the
+        // stored target folder.
+        private bool bSettingBackupType;
 
         public ConfigureSource()
         {
@@ -70,7 +73,7 @@ namespace DalvaZa.Pages
                         // selection.
                         int indx = this.BucketListSupremeWizard.Items.IndexOf(MainWindow.activeBucket.Source);
                         this.BucketListSupremeWizard.SelectedIndex = indx;
-                        this.BucketListSupremeWizard.ScrollIntoView(indx);
+                        this.BucketListSupremeWizard.ScrollIntoView(MainWindow.activeBucket.Source);
                     }
                     catch (Exception ex)
                     {
@@ -115,6 +118,7 @@ namespace DalvaZa.Pages
 
         private void SetBackupType()
         {
+            bSettingBackupType = true;
             try
             {
                 // Sync is checked before Snapshot, so a bucket with both flags set shows as
@@ -152,6 +156,10 @@ namespace DalvaZa.Pages
                 string msg = ex.Message;
                 MessageBox.Show(msg);
             }
+            finally
+            {
+                bSettingBackupType = false;
+            }
         }     
         
         internal void EditMode()
@@ -187,6 +195,8 @@ namespace DalvaZa.Pages
 
         private void Base_Unloaded(object sender, RoutedEventArgs e)
         {
+            // Base_LoadedCompleted starts the balloon timer again on the next Loaded.
+            if (timer != null) { timer.Stop(); }
         }
 
         private static void ShowProgressEmptyStaticMethodTrick()
@@ -529,7 +539,7 @@ namespace DalvaZa.Pages
 
         private void comboBackupType_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            UpdateTarget();
+            if (!bSettingBackupType) { UpdateTarget(); }
             // Once a type has been chosen, the backup-type balloon is not needed again.
             MainWindow.skipBackupTypeBalloon = true;
             mainWindow.PopBalloon();
@@ -538,14 +548,17 @@ namespace DalvaZa.Pages
         private void UpdateTarget()
         {
             if (MainWindow.activeBucket.Source == null || MainWindow.activeBucket.Source.Trim().Length<1){ return; }
+            // Inside SelectionChanged the combo's Text may still hold the previous item, so the
+            // type is read from the selected item.
+            string backupType = comboBackupType.SelectedItem is ContentControl ? ((ContentControl)comboBackupType.SelectedItem).Content.ToString() : comboBackupType.Text;
             // The target folder is the source bucket name, a hyphen and the lowercased backup
             // type, e.g. source "photos" with "Synchronized" gives "photos-synchronized". It
             // overwrites any folder name typed earlier.
-            MainWindow.activeBucket.Destination = MainWindow.activeBucket.Source + "-" + comboBackupType.Text.Trim().ToLower().ToString();
+            MainWindow.activeBucket.Destination = MainWindow.activeBucket.Source + "-" + backupType.Trim().ToLower().ToString();
             BucketTargetFolder.Text = MainWindow.activeBucket.Destination;
             // Only the three listed names change the flags. An empty combo text, with nothing
             // selected, leaves Sync and Snapshot as they were.
-            switch (comboBackupType.Text.Trim().ToLower().ToString())
+            switch (backupType.Trim().ToLower().ToString())
             {
                 case "synchronized":
                     MainWindow.activeBucket.Sync = true;
