@@ -54,14 +54,16 @@ namespace SolveRa
                             {
                                 GlobalUtilities.EnsureENSFoldersExist();
                                 String xmlFilename = item.Filename;
+                                String xmlDestPath = GlobalUtilities.logsPathCompletedJobsENSProcessed + "\\" + Path.GetFileName(xmlFilename);
 
                                 try
                                 {
                                     String htmlFilename = xmlFilename.Replace(".xml", ".html");
+                                    String htmlDestPath = GlobalUtilities.logsPathCompletedJobsENSProcessed + "\\" + Path.GetFileName(htmlFilename);
                                     // A same-named report filed earlier is replaced, so the move
                                     // does not fail on it.
-                                    File.Delete(GlobalUtilities.logsPathCompletedJobsENSProcessed + "\\" + Path.GetFileName(htmlFilename));
-                                    File.Move(htmlFilename, GlobalUtilities.logsPathCompletedJobsENSProcessed + "\\" + Path.GetFileName(htmlFilename));
+                                    File.Delete(htmlDestPath);
+                                    File.Move(htmlFilename, htmlDestPath);
                                 }
                                 catch (Exception tEx)
                                 {
@@ -70,8 +72,8 @@ namespace SolveRa
 
                                 try
                                 {
-                                    File.Delete(GlobalUtilities.logsPathCompletedJobsENSProcessed + "\\" + Path.GetFileName(xmlFilename));
-                                    File.Move(xmlFilename, GlobalUtilities.logsPathCompletedJobsENSProcessed + "\\" + Path.GetFileName(xmlFilename));
+                                    File.Delete(xmlDestPath);
+                                    File.Move(xmlFilename, xmlDestPath);
                                     MainWindow.notificationstackcompleted.Remove(item);
                                 }
                                 catch (Exception tEx)

@@ -866,7 +866,7 @@ namespace DalvaZa.Pages
 
                 this.comboValue.Content = this.comboRegions.SelectedValue;
                 regionName = this.comboRegions.Text;
-                string activeAlias = BucketTarget.Text.Trim().ToLower();
+                string activeAlias = bucketName;
                 try
                 {
 
