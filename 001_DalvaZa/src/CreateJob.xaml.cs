@@ -123,9 +123,8 @@ namespace DalvaZa
                 // value should be acceptable (NOT NULL)
                 Application.Current.Resources["NewJobName"] = sNewJobName;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string thetrace = ex.Message;
                 // oops!
             }
 

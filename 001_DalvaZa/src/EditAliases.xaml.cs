@@ -66,7 +66,7 @@ namespace DalvaZa
         }
 
         // class level reference
-        public static Amazon.S3.AmazonS3Client _weldatoS3ClientZZ;
+        public static Amazon.S3.AmazonS3Client _weldatoS3Client;
 
         /// <summary>
         /// Caps Lock is checked once on load, then on every key press through the window's KeyDown
@@ -363,8 +363,7 @@ namespace DalvaZa
                 }
                 catch (Exception ex)
                 {
-                    string trace = ex.Message;
-                    this.ErrorMessage("Alias not saved", trace);
+                    this.ErrorMessage("Alias not saved", ex.Message);
                 }
                  }
                 catch (Exception)
@@ -404,10 +403,10 @@ namespace DalvaZa
              {
 
                 var opportunisticConfig = new Amazon.S3.AmazonS3Config();
-                if (_weldatoS3ClientZZ != null) { _weldatoS3ClientZZ.Dispose(); }
-                _weldatoS3ClientZZ = (Amazon.S3.AmazonS3Client)Amazon.AWSClientFactory.CreateAmazonS3Client(accesskey, secretkey);
+                if (_weldatoS3Client != null) { _weldatoS3Client.Dispose(); }
+                _weldatoS3Client = (Amazon.S3.AmazonS3Client)Amazon.AWSClientFactory.CreateAmazonS3Client(accesskey, secretkey);
 
-                Amazon.S3.Model.ListBucketsResponse response = _weldatoS3ClientZZ.ListBuckets();
+                Amazon.S3.Model.ListBucketsResponse response = _weldatoS3Client.ListBuckets();
 
                 if (response != null && response.Buckets != null)
                 {
@@ -731,10 +730,9 @@ namespace DalvaZa
                 }
 
             }
-            catch (Exception exx)
+            catch (Exception)
             {
                 // Any failure here is swallowed; the drop-down closes without a message.
-                string sMsg = exx.Message;
 
             }
 

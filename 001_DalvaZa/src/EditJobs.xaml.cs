@@ -223,11 +223,9 @@ namespace DalvaZa
 						{
 							UpdateJobsListMainWindow();
 						}
-						catch (Exception ez)
+						catch (Exception ex)
 						{
-							string y = ez.Message;
-
-							ErrorMessage("Exception Encountered", "Unknown exception #333: " + ez + "\n\nDalvaZa will shutdown now.");
+							ErrorMessage("Exception Encountered", "Unknown exception #333: " + ex + "\n\nDalvaZa will shutdown now.");
 							Application.Current.Shutdown();
 						}
 					}
@@ -329,20 +327,17 @@ namespace DalvaZa
 							SetActiveJob(sQuickCheckJobname);
 							Close();
 						}
-						catch (Exception ez)
+						catch (Exception ex)
 						{
-							string y = ez.Message;
-
-							ErrorMessage("Exception Encountered", "Unknown exception #333: " + ez + "\n\nDalvaZa will shutdown now.");
+							ErrorMessage("Exception Encountered", "Unknown exception #333: " + ex + "\n\nDalvaZa will shutdown now.");
 							Application.Current.Shutdown();
 						}
 					}//END IF(UPDATED == TRUE)
 
 				}
-				catch (Exception ez)
+				catch (Exception ex)
 				{
-					string x = ez.Message;
-					ErrorMessage("Exception Encountered", x);
+					ErrorMessage("Exception Encountered", ex.Message);
 				}
 			}
 			catch (Exception) { }

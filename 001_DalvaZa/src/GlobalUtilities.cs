@@ -105,9 +105,8 @@ namespace DalvaZa
                 else
                     return false;
             }
-            catch (Exception x)
+            catch (Exception)
             {
-                var theError = x.Message;
             }
 
             return retVal;
@@ -133,11 +132,11 @@ namespace DalvaZa
                 //args[5]
                 executableLocation = string.Empty,
                 //args[6]...
-                filePathz = string.Empty,
+                filePath = string.Empty,
                 //args[7]
                 desiredStorageClass = string.Empty,
                 //args[8]
-                secretKeyz = string.Empty,
+                secretKey = string.Empty,
                 //args[9]
                 password = string.Empty;
 
@@ -170,16 +169,16 @@ namespace DalvaZa
                         executableLocation = executableLocation.Substring(0, executableLocation.Length - 1);
                     }
 
-                    if (args[6] != null)//filePathz
-                        filePathz = args[6];
+                    if (args[6] != null)//filePath
+                        filePath = args[6];
 
                     if (args[7] != null)//desiredStorageClass)
                         desiredStorageClass = args[7];
 
                     // Only args[8] is encrypted before it goes into the file. The other values are
                     // written as they were passed in.
-                    if (args[8] != null)//secretKeyz)
-                        secretKeyz = Encrypt(args[8]);
+                    if (args[8] != null)//secretKey)
+                        secretKey = Encrypt(args[8]);
 
                     if (args[9] != null)//password
                         password = args[9];
@@ -225,7 +224,7 @@ namespace DalvaZa
                     // argument. The positions must match what weldato.exe reads.
                     tw.WriteLine(string.Format("weldato.exe \"{0}\" \"{1}\" \"{2}\" \"{3}\" \"{4}\" \"{5}\" \"{6}\" \"{7}\" \"{8}\" \"{9}\"",
                                  accesskey, secretkey, backupJobName, extraParam, runAt,
-                                 executableLocation, filePathz, desiredStorageClass, secretKeyz, password));//end of batchfile...
+                                 executableLocation, filePath, desiredStorageClass, secretKey, password));//end of batchfile...
                 }
                 finally
                 {
@@ -233,9 +232,9 @@ namespace DalvaZa
                 }
 
             }
-            catch (Exception bte)
+            catch (Exception ex)
             {
-                string message = bte.Message;
+                string message = ex.Message;
 
                 var result = MessageBox.Show("Unexpected error encountered.\n\nError message: " + message);
             }
@@ -405,9 +404,8 @@ namespace DalvaZa
                 regionsPath = appDataFolderRoot + "\\regions\\regions.xml";
 
             }
-            catch (Exception xchecking)
+            catch (Exception)
             {
-                var theMessageX = xchecking.Message;
             }
             #endregion
 
@@ -525,9 +523,8 @@ namespace DalvaZa
                     MakeFileHidden(encryptionKeyPath);
                 }
             }
-            catch (Exception crX)
+            catch (Exception)
             {
-                var message = crX.Message;
             }
         }
 
@@ -591,9 +588,8 @@ namespace DalvaZa
                     MakeFileHidden(encryptionKeyPath);
                 }
             }
-            catch (Exception crX)
+            catch (Exception)
             {
-                var message = crX.Message;
             }
         }
         /// <summary>
@@ -637,9 +633,8 @@ namespace DalvaZa
                     break;
                 }
             }
-            catch (Exception ggg)
+            catch (Exception)
             {
-                var message = ggg.Message;
             }
 
             // The address is stored encrypted, so it is decrypted here. Only non-empty values are
@@ -672,9 +667,8 @@ namespace DalvaZa
                     break;
                 }
             }
-            catch (Exception ggg)
+            catch (Exception)
             {
-                var message = ggg.Message;
             }
 
             return balloontoggle;
@@ -712,9 +706,8 @@ namespace DalvaZa
                     }
                 }
             }
-            catch (Exception ggg)
+            catch (Exception)
             {
-                var message = ggg.Message;
             }
 
             return theKeyX;
@@ -757,17 +750,15 @@ namespace DalvaZa
                     }
                     catch (Exception xErr)
                     {
-                        var msg = xErr.Message;
-                        Console.WriteLine(msg);
+                        Console.WriteLine(xErr.Message);
                     }
 
                     Console.WriteLine("Test");
                 }
             }
-            catch (Exception xlr)
+            catch (Exception ex)
             {
-                var message = xlr.Message;
-                Console.WriteLine(message);
+                Console.WriteLine(ex.Message);
             }
 
             try
@@ -814,9 +805,8 @@ namespace DalvaZa
 
                         MakeFileHidden(regionsPath);
                     }
-                    catch (Exception bxrr)
+                    catch (Exception)
                     {
-                        var message = bxrr.Message;
                     }
                 }
             }
@@ -886,16 +876,16 @@ namespace DalvaZa
                 {
                     try
                     {
-                        string thesaltz = getSalt();
+                        string passwordHash = getSalt();
 
-                        string thesaltz2 = getSalt();
+                        string saltKey = getSalt();
 
                         //This is our VIKey...
-                        string thesaltz3 = getSalt();
+                        string viKey = getSalt();
 
                         // If the two salts were equal, PasswordHash and SaltKey would match. The
                         // throw lands in the catch below and no file is written.
-                        if (thesaltz == thesaltz2)
+                        if (passwordHash == saltKey)
                         {
                             throw new Exception("WTF!!");
                         }
@@ -910,10 +900,10 @@ namespace DalvaZa
 
                         writer.WriteAttributeString("HashSalt", getSaltForHash());
 
-                        writer.WriteAttributeString("PasswordHash", thesaltz);
+                        writer.WriteAttributeString("PasswordHash", passwordHash);
 
-                        writer.WriteAttributeString("SaltKey", thesaltz2);
-                        writer.WriteAttributeString("VIKey", thesaltz3);
+                        writer.WriteAttributeString("SaltKey", saltKey);
+                        writer.WriteAttributeString("VIKey", viKey);
 
                         // MGKey is written as it stands, without Encrypt, and only when it has a
                         // value.
@@ -937,9 +927,8 @@ namespace DalvaZa
 
                         MakeFileHidden(encryptionKeyPath);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        var x = ex.Message;
                     }
                 }
             }
@@ -1075,9 +1064,8 @@ namespace DalvaZa
                     theBuckets = theBuckets.OrderByDescending(o => o.Saved).ToList();
                 }
             }
-            catch (Exception dd)
+            catch (Exception)
             {
-                var dsgdf = dd.Message;
             }
 
             return theBuckets;
@@ -1168,9 +1156,8 @@ namespace DalvaZa
                     }
                 }
             }
-            catch (Exception xrww)
+            catch (Exception)
             {
-                var message = xrww.Message;
             }
             return isPassword;
         }
@@ -1759,10 +1746,9 @@ namespace DalvaZa
                         MakeFileHidden(path);
 
                     }
-                    catch (Exception xcxzzz) {
+                    catch (Exception) {
 
 
-                        var xxx = xcxzzz.Message;
                     
                     }
                 }
@@ -1800,11 +1786,10 @@ namespace DalvaZa
                     MakeFileHidden(path);
                 }
             }
-            catch (Exception yyy)
+            catch (Exception ex)
             {
-                var what = yyy.Message;
 
-                MainWindow.WizardSaveFailMessage = "Unexpected error #239: Message: " + what;
+                MainWindow.WizardSaveFailMessage = "Unexpected error #239: Message: " + ex.Message;
             }
         }
 
@@ -1915,9 +1900,8 @@ namespace DalvaZa
                             xDocument.Save(approvedEmailPath);
                             MakeFileHidden(approvedEmailPath);
                         }
-                        catch (Exception err)
+                        catch (Exception)
                         {
-                            var lkjsdlk = err.Message;
                         }
                     }
                     else
@@ -2003,9 +1987,8 @@ namespace DalvaZa
                             xDocument.Save(aliasPath);
                             MakeFileHidden(aliasPath);
                         }
-                        catch (Exception err)
+                        catch (Exception)
                         {
-                            var lkjsdlk = err.Message;
                         }
                     }
                     else
@@ -2037,9 +2020,8 @@ namespace DalvaZa
                         MakeFileHidden(aliasPath);
                     }
                 }
-                catch (Exception erwerr)
+                catch (Exception)
                 {
-                    var lkjsdlkd = erwerr.Message;
                 }
             }
             catch (Exception)
@@ -2090,9 +2072,8 @@ namespace DalvaZa
                             xDocument.Save(aliasPath);
                             MakeFileHidden(aliasPath);
                         }
-                        catch (Exception err)
+                        catch (Exception)
                         {
-                            var lkjsdlk = err.Message;
                         }
                     }
                     else
@@ -2118,9 +2099,8 @@ namespace DalvaZa
                         MakeFileHidden(aliasPath);
                     }
                 }
-                catch (Exception erwerr)
+                catch (Exception)
                 {
-                    var lkjsdlkd = erwerr.Message;
                 }
             }
             catch (Exception)
@@ -2221,9 +2201,8 @@ namespace DalvaZa
                             xDocument.Save(aliasPath);
                             MakeFileHidden(aliasPath);
                         }
-                        catch (Exception err)
+                        catch (Exception)
                         {
-                            var lkjsdlk = err.Message;
                         }
                     }
                     else
@@ -2246,9 +2225,8 @@ namespace DalvaZa
                         writer.Close();
                     }
                 }
-                catch (Exception erwerr)
+                catch (Exception)
                 {
-                    var lkjsdlkd = erwerr.Message;
                 }
             }
             catch (Exception)

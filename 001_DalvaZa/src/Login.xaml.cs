@@ -41,7 +41,6 @@ namespace DalvaZa
 			Login inst = new Login(title);
 			inst.txtAlias.ItemsSource = theAliases;
 
-			GlobalUtilities gu = new GlobalUtilities();
 			inst.txtAlias.Text = selectedComboboxItem;
 
 
@@ -209,10 +208,9 @@ namespace DalvaZa
 						{
 							qsPageLoaded.SetStatus();
 						}
-						catch (Exception s)
+						catch (Exception ex)
 						{
-							string z = s.Message;
-							MessageBox.Show(z);
+							MessageBox.Show(ex.Message);
 						}
 					}
 				}
@@ -227,10 +225,9 @@ namespace DalvaZa
 						{
 							cdPageLoaded.SetStatus();
 						}
-						catch (Exception s)
+						catch (Exception ex)
 						{
-							string z = s.Message;
-							MessageBox.Show(z);
+							MessageBox.Show(ex.Message);
 						}
 					}
 				}

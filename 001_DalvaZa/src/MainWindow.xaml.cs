@@ -88,7 +88,7 @@ namespace DalvaZa
         /// <summary>
         /// Replaced by each S3 helper that runs, including those running on worker threads.
         /// </summary>
-        internal static Amazon.S3.AmazonS3Client _weldatoS3ClientZZ;
+        internal static Amazon.S3.AmazonS3Client _weldatoS3Client;
         internal List<string> theBucketList;
         public static List<string> theJobs;
 
@@ -148,8 +148,7 @@ namespace DalvaZa
             {
                 try
                 {
-                    double yuh = ((this.dpPageTransitionControl.ActualHeight) - 60);
-                    return yuh;
+                    return this.dpPageTransitionControl.ActualHeight - 60;
                 }
                 catch (Exception)
                 {
@@ -170,8 +169,7 @@ namespace DalvaZa
             {
                 try
                 {
-                    double yuh = ((this.dpPageTransitionControl.ActualHeight) - 330);
-                    return yuh;
+                    return this.dpPageTransitionControl.ActualHeight - 330;
                 }
                 catch (Exception)
                 {
@@ -191,8 +189,7 @@ namespace DalvaZa
             {
                 try
                 {
-                    double yuh = ((this.dpPageTransitionControl.ActualWidth) - 330);
-                    return yuh;
+                    return this.dpPageTransitionControl.ActualWidth - 330;
                 }
                 catch (Exception)
                 {
@@ -380,18 +377,18 @@ namespace DalvaZa
 
                 // The worker only sleeps for a second. The busy indicator is therefore visible
                 // before the browser setup in MainWindow_LoadedCompleted ties up the UI thread.
-                BackgroundWorker test = new BackgroundWorker();
-                test.DoWork += (s, ev) =>
+                BackgroundWorker worker = new BackgroundWorker();
+                worker.DoWork += (s, ev) =>
                 {
                     ShowProgressEmptyStaticMethodTrick();
                 };
 
-                test.RunWorkerCompleted += (s, ev) =>
+                worker.RunWorkerCompleted += (s, ev) =>
                 {
                     MainWindow_LoadedCompleted();
                 };
 
-                test.RunWorkerAsync();
+                worker.RunWorkerAsync();
             }
             catch (Exception)
             {
@@ -612,8 +609,7 @@ namespace DalvaZa
             }
             catch (Exception ex2)
             {
-                string aa = ex2.Message;
-                Console.Write(aa);
+                Console.Write(ex2.Message);
             }
         }
 
@@ -831,8 +827,7 @@ namespace DalvaZa
             }
             catch (Exception ex)
             {
-                string thex = ex.Message;
-                ShowErrorMessage("Unknown Exception", thex);
+                ShowErrorMessage("Unknown Exception", ex.Message);
             }
         }
 
@@ -860,12 +855,12 @@ namespace DalvaZa
         {
             try
             {
-                System.Drawing.Icon ice = System.Drawing.SystemIcons.Question;
+                System.Drawing.Icon questionIcon = System.Drawing.SystemIcons.Question;
                 // Int32Rect.Empty takes the whole icon. The same bitmap is shared by both help
                 // images.
-                BitmapSource qq = System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(ice.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-                iconGlobalBucketHelp.Source = qq;
-                iconGlobalBucketHelpJobs.Source = qq;
+                BitmapSource questionBitmap = System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(questionIcon.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                iconGlobalBucketHelp.Source = questionBitmap;
+                iconGlobalBucketHelpJobs.Source = questionBitmap;
             }
             catch (Exception)
             {
@@ -892,8 +887,7 @@ namespace DalvaZa
             }
             catch (Exception ex)
             {
-                string thex = ex.Message;
-                this.ShowErrorMessage("Unknown Exception", thex);
+                this.ShowErrorMessage("Unknown Exception", ex.Message);
             }
         }
 
@@ -1061,17 +1055,17 @@ namespace DalvaZa
         /// Shows the busy indicator because the answer arrives later through WebView_JSExtInvoke.
         /// Exceptions from EvalScript are left to the caller, unlike the email variant below.
         /// </summary>
-        internal void CallWebPageJSFunction(string herkyMcGee)
+        internal void CallWebPageJSFunction(string script)
         {
             this.showbusy();
-            this.wv.EvalScript(herkyMcGee);
+            this.wv.EvalScript(script);
         }
 
-        internal void CallWebPageJSFunctionEmailValidation(string herkyMcGee)
+        internal void CallWebPageJSFunctionEmailValidation(string script)
         {
             try
             {
-                this.wv.EvalScript(herkyMcGee);
+                this.wv.EvalScript(script);
             }
             catch (Exception ex)
             {
@@ -1374,18 +1368,17 @@ namespace DalvaZa
             {
                 // The cast throws when another page is showing, and the catch turns this into a
                 // no-op on those pages.
-                ConfigureSource xx = (ConfigureSource)this.pageTransitionControl.CurrentPage;
+                ConfigureSource page = (ConfigureSource)this.pageTransitionControl.CurrentPage;
 
-                if (xx != null)
+                if (page != null)
                 {
                     try
                     {
-                        xx.BucketListSupremeWizard.ItemsSource = theBucketList;
+                        page.BucketListSupremeWizard.ItemsSource = theBucketList;
                     }
                     catch (Exception ex)
                     {
-                        string thex = ex.Message;
-                        MessageBox.Show(thex);
+                        MessageBox.Show(ex.Message);
                     }
                 }
             }
@@ -1408,104 +1401,96 @@ namespace DalvaZa
                 // page class stops its branch from matching, with no error.
                 if (this.pageTransitionControl.CurrentPage.ToString() == "DalvaZa.Pages.QuickStart")
                 {
-                    QuickStart xx = (QuickStart)this.pageTransitionControl.CurrentPage;
+                    QuickStart page = (QuickStart)this.pageTransitionControl.CurrentPage;
 
-                    if (xx != null)
+                    if (page != null)
                     {
                         try
                         {
-                            xx.lblStatus.Content = string.Empty;
-                            xx.SetStatus();
+                            page.lblStatus.Content = string.Empty;
+                            page.SetStatus();
                         }
                         catch (Exception ex)
                         {
-                            string thex = ex.Message;
-                            MessageBox.Show(thex);
+                            MessageBox.Show(ex.Message);
                         }
                     }
                 }
             }
-            catch (Exception zz)
+            catch (Exception)
             {
-                string yy = zz.Message;
             }
 
             try
             {
                 if (this.pageTransitionControl.CurrentPage.ToString() == "DalvaZa.Pages.BucketListing")
                 {
-                    BucketListing xx = (BucketListing)this.pageTransitionControl.CurrentPage;
+                    BucketListing page = (BucketListing)this.pageTransitionControl.CurrentPage;
 
-                    if (xx != null)
+                    if (page != null)
                     {
                         try
                         {
-                            xx.RadGridViewBucketsForJob.ItemsSource = theBuckets;
-                            xx.RadGridViewBucketsForJob.Width = this.PageWrapperWidth;
-                            xx.SetStatus();
+                            page.RadGridViewBucketsForJob.ItemsSource = theBuckets;
+                            page.RadGridViewBucketsForJob.Width = this.PageWrapperWidth;
+                            page.SetStatus();
                         }
                         catch (Exception ex)
                         {
-                            string thex = ex.Message;
-                            MessageBox.Show(thex);
+                            MessageBox.Show(ex.Message);
                         }
                     }
                 }
             }
-            catch (Exception zz)
+            catch (Exception)
             {
-                string yy = zz.Message;
             }
 
             try
             {
                 if (this.pageTransitionControl.CurrentPage.ToString() == "DalvaZa.Pages.ConfigureSource")
                 {
-                    ConfigureSource xx = (ConfigureSource)this.pageTransitionControl.CurrentPage;
+                    ConfigureSource page = (ConfigureSource)this.pageTransitionControl.CurrentPage;
 
-                    if (xx != null)
+                    if (page != null)
                     {
                         try
                         {
-                            xx.BucketListSupremeWizard.Height = this.PageWrapperHeightSource;
+                            page.BucketListSupremeWizard.Height = this.PageWrapperHeightSource;
                         }
                         catch (Exception ex)
                         {
-                            string thex = ex.Message;
-                            MessageBox.Show(thex);
+                            MessageBox.Show(ex.Message);
                         }
                     }
                 }
             }
-            catch (Exception zz)
+            catch (Exception)
             {
-                string yy = zz.Message;
             }
 
             try
             {
                 if (this.pageTransitionControl.CurrentPage.ToString() == "DalvaZa.Pages.ConfigureIncludeExclude")
                 {
-                    ConfigureIncludeExclude xx = (ConfigureIncludeExclude)this.pageTransitionControl.CurrentPage;
+                    ConfigureIncludeExclude page = (ConfigureIncludeExclude)this.pageTransitionControl.CurrentPage;
 
-                    if (xx != null)
+                    if (page != null)
                     {
                         try
                         {
-                            xx.listBoxBucketTarget.Height = this.PageWrapperHeight + 100;
-                            xx.listBoxMyFolders.Height = this.PageWrapperHeight + 100;
+                            page.listBoxBucketTarget.Height = this.PageWrapperHeight + 100;
+                            page.listBoxMyFolders.Height = this.PageWrapperHeight + 100;
                         }
                         catch (Exception ex)
                         {
-                            string thex = ex.Message;
-                            MessageBox.Show(thex);
+                            MessageBox.Show(ex.Message);
                         }
                     }
                 }
             }
-            catch (Exception zz)
+            catch (Exception)
             {
-                string yy = zz.Message;
             }
         }
         internal void ActivateWizardButtons()
@@ -1590,18 +1575,18 @@ namespace DalvaZa
             {
                 // Because the change is deferred, the constructor can call this before
                 // InitializeComponent. By the time the completion runs, radBusyIndicator exists.
-                BackgroundWorker foo = new BackgroundWorker();
-                foo.DoWork += (s, ev) =>
+                BackgroundWorker worker = new BackgroundWorker();
+                worker.DoWork += (s, ev) =>
                 {
                     donuffin();
                 };
 
-                foo.RunWorkerCompleted += (s, ev) =>
+                worker.RunWorkerCompleted += (s, ev) =>
                 {
                     this.showbusy2();
                 };
 
-                foo.RunWorkerAsync();
+                worker.RunWorkerAsync();
             }  
             catch (Exception)
             {
@@ -1635,18 +1620,18 @@ namespace DalvaZa
         {
             try
             {
-                BackgroundWorker foo = new BackgroundWorker();
-                foo.DoWork += (s, ev) =>
+                BackgroundWorker worker = new BackgroundWorker();
+                worker.DoWork += (s, ev) =>
                 {
                     donuffin();
                 };
 
-                foo.RunWorkerCompleted += (s, ev) =>
+                worker.RunWorkerCompleted += (s, ev) =>
                 {
                     this.hidebusy2();
                 };
 
-                foo.RunWorkerAsync();
+                worker.RunWorkerAsync();
             }
             catch (Exception)
             {
@@ -1690,8 +1675,7 @@ namespace DalvaZa
                     }
                     catch (Exception ex)
                     {
-                        string thex = ex.Message;
-                        this.ErrorMessage("Exception encountered", thex);
+                        this.ErrorMessage("Exception encountered", ex.Message);
                     }
                 }
                 catch (Exception)
@@ -1755,7 +1739,7 @@ namespace DalvaZa
                 // Cleared before the question box so the balloon does not sit over it.
                 this.PopBalloon();
 
-                bool x = true;
+                bool isCancelled = true;
 
                 string message = "Would you like to switch your alias to load a new AWS keypair?";
                 string caption = "Switch alias?";
@@ -1782,7 +1766,7 @@ namespace DalvaZa
 
                         }
 
-                        x = false;
+                        isCancelled = false;
 
                         alias = string.Empty;
                         txtAmazonAccessKey.Text = string.Empty;
@@ -1815,7 +1799,7 @@ namespace DalvaZa
                         break;
                 }
 
-                if (x) // cancel gets us here
+                if (isCancelled) // cancel gets us here
                 {
                     alias = rollbackAlias;
 
@@ -1875,9 +1859,9 @@ namespace DalvaZa
 
                         // On failure the selection is cleared and the method stops, leaving no
                         // alias and no keys loaded.
-                        bool x1 = this.globalUtil.LoginWithAlias(alias, aliasPassword);
+                        bool isLoggedIn = this.globalUtil.LoginWithAlias(alias, aliasPassword);
 
-                        if (x1 == false)
+                        if (isLoggedIn == false)
                         {
                             //roll back
                             this.comboAliases.SelectedIndex = -1;
@@ -1885,9 +1869,8 @@ namespace DalvaZa
                             return;
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        string yy = ex.Message;
                     }
 
                     try
@@ -1914,9 +1897,8 @@ namespace DalvaZa
                     this.PopulateGUIForAlias(comboAliases.Text);
                 }
             }
-            catch (Exception zz)
+            catch (Exception)
             {
-                string yy = zz.Message;
             }
         }
 
@@ -1973,9 +1955,8 @@ namespace DalvaZa
                 // blank (see DeactivateWizardButtons).
                 this.DeactivateWizardButtons();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string yy = ex.Message;
             }
         }
 
@@ -1996,13 +1977,13 @@ namespace DalvaZa
                 return "Error: AWS Server rejected your credentials. Please check your alias' credentials and ensure they are still valid.";
             }
 
-            _weldatoS3ClientZZ = (Amazon.S3.AmazonS3Client)Amazon.AWSClientFactory.CreateAmazonS3Client(gAccessKey, gSecretKey);
+            _weldatoS3Client = (Amazon.S3.AmazonS3Client)Amazon.AWSClientFactory.CreateAmazonS3Client(gAccessKey, gSecretKey);
 
             try
             {
-                PutBucketRequest tom = new PutBucketRequest { BucketName = bucketName, BucketRegionName = locationConstraint };
+                PutBucketRequest putBucketRequest = new PutBucketRequest { BucketName = bucketName, BucketRegionName = locationConstraint };
 
-                _weldatoS3ClientZZ.PutBucket(tom);
+                _weldatoS3Client.PutBucket(putBucketRequest);
 
                 response = "Success! Your bucket has been created...";
             }
@@ -2042,8 +2023,8 @@ namespace DalvaZa
                     return null;
                 }
 
-                _weldatoS3ClientZZ = (Amazon.S3.AmazonS3Client)Amazon.AWSClientFactory.CreateAmazonS3Client(gAccessKey, gSecretKey);
-                ListBucketsResponse response = _weldatoS3ClientZZ.ListBuckets();
+                _weldatoS3Client = (Amazon.S3.AmazonS3Client)Amazon.AWSClientFactory.CreateAmazonS3Client(gAccessKey, gSecretKey);
+                ListBucketsResponse response = _weldatoS3Client.ListBuckets();
 
                 //get it ready
                 theBucketList = new List<string>();
@@ -2092,15 +2073,13 @@ namespace DalvaZa
         private static bool TestForValidAWSKeypair(string accesskey, string secretkey)
         {
             // Result and client are static and shared with the other S3 helpers. The last call to
-            // finish decides both bValidKeypair and _weldatoS3ClientZZ.
+            // finish decides both bValidKeypair and _weldatoS3Client.
             bValidKeypair = false;
 
             try
             {
-                AmazonS3Config xxxyyyzz = new AmazonS3Config();
-
-                _weldatoS3ClientZZ = (Amazon.S3.AmazonS3Client)Amazon.AWSClientFactory.CreateAmazonS3Client(accesskey, secretkey);
-                ListBucketsResponse response = _weldatoS3ClientZZ.ListBuckets();
+                _weldatoS3Client = (Amazon.S3.AmazonS3Client)Amazon.AWSClientFactory.CreateAmazonS3Client(accesskey, secretkey);
+                ListBucketsResponse response = _weldatoS3Client.ListBuckets();
 
                 if (response != null)
                 {
@@ -2132,8 +2111,7 @@ namespace DalvaZa
             }
             catch (Exception ex)
             {
-                string yy = ex.Message;
-                ShowErrorMessage("Unknown Exception", yy);
+                ShowErrorMessage("Unknown Exception", ex.Message);
             }
         }
 
@@ -2215,10 +2193,9 @@ namespace DalvaZa
 
                     }
                 }
-                catch (Exception zz)
+                catch (Exception ex)
                 {
-                    string yy = zz.Message;
-                    ErrorMessage("There was a slight problem", yy);
+                    ErrorMessage("There was a slight problem", ex.Message);
                 }
             }
             catch (Exception)
@@ -2310,9 +2287,8 @@ namespace DalvaZa
                 {
                     this.ListJobs();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string thex = ex.Message;
                 }
 
                 BindBucketList();
@@ -2327,9 +2303,8 @@ namespace DalvaZa
 
                 this.PopBalloon();
             }
-            catch (Exception zz)
+            catch (Exception)
             {
-                string yy = zz.Message;
             }
             finally
             {
@@ -2393,18 +2368,18 @@ namespace DalvaZa
             gAccessKey = accessKey;
             gSecretKey = secretKey;
 
-            BackgroundWorker foo = new BackgroundWorker();
-            foo.DoWork += (s, ev) =>
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.DoWork += (s, ev) =>
             {
                 TestForValidAWSKeypair(gAccessKey, gSecretKey);
             };
 
-            foo.RunWorkerCompleted += (s, ev) =>
+            worker.RunWorkerCompleted += (s, ev) =>
             {
                 TestForValidAWSKeypairCompleted();
             };
 
-            foo.RunWorkerAsync();
+            worker.RunWorkerAsync();
         }
 
         private void btnCreateAlias_Click(object sender, RoutedEventArgs e)
@@ -2466,18 +2441,18 @@ namespace DalvaZa
                 gAccessKey = accessKey;
                 gSecretKey = secretKey;
 
-                BackgroundWorker foo = new BackgroundWorker();
-                foo.DoWork += (s, ev) =>
+                BackgroundWorker worker = new BackgroundWorker();
+                worker.DoWork += (s, ev) =>
                 {
                     TestForValidAWSKeypair(gAccessKey, gSecretKey);
                 };
 
-                foo.RunWorkerCompleted += (s, ev) =>
+                worker.RunWorkerCompleted += (s, ev) =>
                 {
                     this.TestForValidAWSKeypairCompleted();
                 };
 
-                foo.RunWorkerAsync();
+                worker.RunWorkerAsync();
             }
             catch (Exception)
             {
@@ -2537,17 +2512,17 @@ namespace DalvaZa
                 return;
             }
 
-            BackgroundWorker foo = new BackgroundWorker();
-            foo.DoWork += (s, ev) =>
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.DoWork += (s, ev) =>
             {
                 ShowProgressEmptyStaticMethodTrick();
             };
-            foo.RunWorkerCompleted += (s, ev) =>
+            worker.RunWorkerCompleted += (s, ev) =>
             {
                 btnWiz1_Click_Completed();
             };
 
-            foo.RunWorkerAsync();
+            worker.RunWorkerAsync();
         }
 
         private void btnWiz1_Click_Completed()
@@ -2560,17 +2535,17 @@ namespace DalvaZa
         {
             showbusy();
 
-            BackgroundWorker foo = new BackgroundWorker();
-            foo.DoWork += (s, ev) =>
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.DoWork += (s, ev) =>
             {
                 ShowProgressEmptyStaticMethodTrick();
             };
-            foo.RunWorkerCompleted += (s, ev) =>
+            worker.RunWorkerCompleted += (s, ev) =>
             {
                 btnWiz2_Click_Completed();
             };
 
-            foo.RunWorkerAsync();
+            worker.RunWorkerAsync();
         }
 
         private void btnWiz2_Click_Completed()
@@ -2595,17 +2570,17 @@ namespace DalvaZa
         {
             showbusy();
 
-            BackgroundWorker foo = new BackgroundWorker();
-            foo.DoWork += (s, ev) =>
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.DoWork += (s, ev) =>
             {
                 LoadGlobalBucketConfigPageSurrogate();
             };
-            foo.RunWorkerCompleted += (s, ev) =>
+            worker.RunWorkerCompleted += (s, ev) =>
             {
                 LoadGlobalBucketConfigPageSurrogateCompleted();
             };
 
-            foo.RunWorkerAsync();
+            worker.RunWorkerAsync();
         }
 
         private static void LoadGlobalBucketConfigPageSurrogate()
@@ -2661,9 +2636,9 @@ namespace DalvaZa
                     // number is ignored until an alias with keys is loaded.
                     if (((this.txtAmazonAccessKey.Text == null) || (this.txtAmazonAccessKey.Text.Trim().Length < 1)) || ((this.comboAliases.Text == null) || (this.comboAliases.Text.Trim().Length < 1)) || ((this.JobsListSupreme.Items == null) || (this.JobsListSupreme.Text == null)))
                     {
-                        Pages.QuickStart marmaduke = new Pages.QuickStart();
+                        Pages.QuickStart quickStart = new Pages.QuickStart();
                         lblCurrentWizardPage.Content = "Quick Start Instructions";
-                        this.pageTransitionControl.ShowPage(marmaduke);
+                        this.pageTransitionControl.ShowPage(quickStart);
                         return;
                     }
                 }
@@ -2713,50 +2688,49 @@ namespace DalvaZa
                             }
 
                             this.btnWiz1.Background = Brushes.Green;
-                            Pages.BucketListing xx = new Pages.BucketListing();
-                            this.pageTransitionControl.ShowPage(xx);
+                            Pages.BucketListing page = new Pages.BucketListing();
+                            this.pageTransitionControl.ShowPage(page);
                             lblCurrentWizardPage.Content = wizardpagetxt + "Line Items In Job: Line Item listing";
                             break;                    
 
                         case 2:
                             this.btnWiz2.Background = Brushes.Green;
-                            Pages.ConfigureSource wire2 = new Pages.ConfigureSource();
+                            Pages.ConfigureSource configureSource = new Pages.ConfigureSource();
                             lblCurrentWizardPage.Content = wizardpagetxt + "Configure Line Item Details (bucket source, backup type, etc.) (Step 1)";
-                            this.pageTransitionControl.ShowPage(wire2);
+                            this.pageTransitionControl.ShowPage(configureSource);
                             break;
 
                         case 3:
                             this.btnWizConfigureGlobalBackupBucket.Background = Brushes.Green;
-                            Pages.ConfigureDestination wire3 = new Pages.ConfigureDestination();
+                            Pages.ConfigureDestination configureDestination = new Pages.ConfigureDestination();
                             lblCurrentWizardPage.Content = "Configure a global bucket to store all your backups. All backups will be placed in this bucket as sub-folders.";
-                            this.pageTransitionControl.ShowPage(wire3);
+                            this.pageTransitionControl.ShowPage(configureDestination);
                             break;
 
                         case 4:
                             this.btnWiz4.Background = Brushes.Green;
-                            Pages.ReviewBucketConfiguration wire4 = new Pages.ReviewBucketConfiguration();
+                            Pages.ReviewBucketConfiguration reviewBucketConfiguration = new Pages.ReviewBucketConfiguration();
                             lblCurrentWizardPage.Content = wizardpagetxt + "Review Line Item Configuration (Step 3)";
-                            this.pageTransitionControl.ShowPage(wire4);
+                            this.pageTransitionControl.ShowPage(reviewBucketConfiguration);
                             break;
 
                         case 5:
                             this.btnWiz5.Background = Brushes.Green;
-                            Pages.ConfigureIncludeExclude wire5 = new Pages.ConfigureIncludeExclude();
+                            Pages.ConfigureIncludeExclude configureIncludeExclude = new Pages.ConfigureIncludeExclude();
                             lblCurrentWizardPage.Content = wizardpagetxt + "Configure Include/Exclude Folders (Step 2)";
-                            this.pageTransitionControl.ShowPage(wire5);
+                            this.pageTransitionControl.ShowPage(configureIncludeExclude);
                             break;
 
                         case 7:
                             this.btnWiz7.Background = Brushes.Green;
-                            Pages.ConfigureScheduledBackup wire7 = new Pages.ConfigureScheduledBackup();
+                            Pages.ConfigureScheduledBackup configureScheduledBackup = new Pages.ConfigureScheduledBackup();
                             lblCurrentWizardPage.Content = wizardpagetxt + "Configure Scheduled Backup (Step 4)";
-                            this.pageTransitionControl.ShowPage(wire7);
+                            this.pageTransitionControl.ShowPage(configureScheduledBackup);
                             break;
                     }
                 }
-                catch (Exception zz)
+                catch (Exception)
                 {
-                    string yy = zz.Message;
                 }
             }
             catch (Exception)
@@ -2775,17 +2749,17 @@ namespace DalvaZa
         {
             showbusy();
 
-            BackgroundWorker foo = new BackgroundWorker();
-            foo.DoWork += (s, ev) =>
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.DoWork += (s, ev) =>
             {
                 ShowProgressEmptyStaticMethodTrick();
             };
-            foo.RunWorkerCompleted += (s, ev) =>
+            worker.RunWorkerCompleted += (s, ev) =>
             {
                 btnWiz4_Click_Completed();
             };
 
-            foo.RunWorkerAsync();
+            worker.RunWorkerAsync();
         }
 
         private void btnWiz4_Click_Completed()
@@ -2803,17 +2777,17 @@ namespace DalvaZa
         {
             showbusy();
 
-            BackgroundWorker foo = new BackgroundWorker();
-            foo.DoWork += (s, ev) =>
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.DoWork += (s, ev) =>
             {
                 ShowProgressEmptyStaticMethodTrick();
             };
-            foo.RunWorkerCompleted += (s, ev) =>
+            worker.RunWorkerCompleted += (s, ev) =>
             {
                 btnWiz5_Click_Completed();
             };
 
-            foo.RunWorkerAsync();
+            worker.RunWorkerAsync();
         }
 
         private void btnWiz5_Click_Completed()
@@ -2832,17 +2806,17 @@ namespace DalvaZa
         {
             showbusy();
 
-            BackgroundWorker foo = new BackgroundWorker();
-            foo.DoWork += (s, ev) =>
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.DoWork += (s, ev) =>
             {
                 ShowProgressEmptyStaticMethodTrick();
             };
-            foo.RunWorkerCompleted += (s, ev) =>
+            worker.RunWorkerCompleted += (s, ev) =>
             {
                 btnWiz6_Click_Completed();
             };
 
-            foo.RunWorkerAsync();
+            worker.RunWorkerAsync();
         }
 
         private void btnWiz6_Click_Completed()
@@ -2866,17 +2840,17 @@ namespace DalvaZa
 
             this.hidebusy();
             
-            BackgroundWorker foo = new BackgroundWorker();
-            foo.DoWork += (s, ev) =>
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.DoWork += (s, ev) =>
             {
                 ShowProgressEmptyStaticMethodTrick();
             };
-            foo.RunWorkerCompleted += (s, ev) =>
+            worker.RunWorkerCompleted += (s, ev) =>
             {
                 btnWiz7_Click_Completed();
             };
 
-            foo.RunWorkerAsync();
+            worker.RunWorkerAsync();
         }
 
         private void btnWiz7_Click_Completed()
@@ -3115,16 +3089,16 @@ namespace DalvaZa
                     }
                     finally
                     {
-                        BackgroundWorker foo = new BackgroundWorker();
-                        foo.DoWork += (s, ev) =>
+                        BackgroundWorker worker = new BackgroundWorker();
+                        worker.DoWork += (s, ev) =>
                         {
                             ShowProgressEmptyStaticMethodTrick();
                         };
-                        foo.RunWorkerCompleted += (s, ev) =>
+                        worker.RunWorkerCompleted += (s, ev) =>
                         {
                             JobsListSupreme_SelectionChangedCompleted();
                         };
-                        foo.RunWorkerAsync();
+                        worker.RunWorkerAsync();
                     }
                 }
             }
@@ -3204,16 +3178,16 @@ namespace DalvaZa
                     return null;
                 }
 
-                _weldatoS3ClientZZ = (Amazon.S3.AmazonS3Client)Amazon.AWSClientFactory.CreateAmazonS3Client(gAccessKey, gSecretKey);
+                _weldatoS3Client = (Amazon.S3.AmazonS3Client)Amazon.AWSClientFactory.CreateAmazonS3Client(gAccessKey, gSecretKey);
 
-                GetBucketLocationRequest putba = new GetBucketLocationRequest()
+                GetBucketLocationRequest locationRequest = new GetBucketLocationRequest()
                     {
                         BucketName = bucketName
                     };
 
-                GetBucketLocationResponse lala = _weldatoS3ClientZZ.GetBucketLocation(putba);
+                GetBucketLocationResponse locationResponse = _weldatoS3Client.GetBucketLocation(locationRequest);
 
-                response = lala.Location;
+                response = locationResponse.Location;
             }
             catch (Exception ex)
             {
@@ -3223,18 +3197,17 @@ namespace DalvaZa
                 // name being taken.
                 if (actualException.ToLower().IndexOf("access denied") > -1)
                 {
-                    string yy = "AWS reported this bucket name is already taken.\n\nPlease rename it.";
-                    StaticErrorMessage("Bucket name is unacceptable", yy);
+                    StaticErrorMessage("Bucket name is unacceptable", "AWS reported this bucket name is already taken.\n\nPlease rename it.");
                     return string.Empty;
                 }
 
-                string str2 = "Exception #28: " + actualException;
+                string regionMessage = "Exception #28: " + actualException;
 
                 // A missing bucket is the one error returned without a dialog, as text such as
                 // "AWS Error: The specified bucket does not exist".
                 if (!actualException.Contains("specified bucket does not exist"))
                 {
-                    StaticErrorMessage("Amazon Region Exception", str2);
+                    StaticErrorMessage("Amazon Region Exception", regionMessage);
                     return string.Empty;
                 }
 
@@ -3271,23 +3244,23 @@ namespace DalvaZa
                     return null;
                 }
 
-                _weldatoS3ClientZZ = (Amazon.S3.AmazonS3Client)Amazon.AWSClientFactory.CreateAmazonS3Client(gAccessKey, gSecretKey);
+                _weldatoS3Client = (Amazon.S3.AmazonS3Client)Amazon.AWSClientFactory.CreateAmazonS3Client(gAccessKey, gSecretKey);
 
-                GetBucketLocationRequest putba = new GetBucketLocationRequest()
+                GetBucketLocationRequest locationRequest = new GetBucketLocationRequest()
                 {
                     BucketName = bucketName
                 };
 
-                GetBucketLocationResponse lala = _weldatoS3ClientZZ.GetBucketLocation(putba);
+                GetBucketLocationResponse locationResponse = _weldatoS3Client.GetBucketLocation(locationRequest);
 
-                response = lala.Location;
+                response = locationResponse.Location;
             }
             catch (Exception ex)
             {
                 string actualException = ex.Message;
                 string oldMessage = "Exception #29: " + actualException + "\n\nIt seems that bucket, \"" + MainWindow.targetBackupBucket + "\" does not exist.\n\nYou must specify a valid bucket for your backups.";
 
-                string dancingJesus = "Exception #28: " + actualException;
+                string regionMessage = "Exception #28: " + actualException;
 
                 if (actualException.Contains("specified bucket does not exist"))
                 {
@@ -3295,7 +3268,7 @@ namespace DalvaZa
                 }
                 else
                 {
-                    StaticErrorMessage("Amazon Region Exception", dancingJesus);
+                    StaticErrorMessage("Amazon Region Exception", regionMessage);
                 }
 
                 response = "AWS Error: " + actualException;
@@ -3317,8 +3290,8 @@ namespace DalvaZa
                 return null;
             }
 
-           _weldatoS3ClientZZ = (Amazon.S3.AmazonS3Client)Amazon.AWSClientFactory.CreateAmazonS3Client(gAccessKey, gSecretKey);
-           ListBucketsResponse lala = _weldatoS3ClientZZ.ListBuckets();
+           _weldatoS3Client = (Amazon.S3.AmazonS3Client)Amazon.AWSClientFactory.CreateAmazonS3Client(gAccessKey, gSecretKey);
+           ListBucketsResponse bucketsResponse = _weldatoS3Client.ListBuckets();
 
             //get it ready
             theBucketList = new List<string>();
@@ -3352,8 +3325,8 @@ namespace DalvaZa
 
                 try
                 {
-                    string yy = Application.Current.Resources["Alias"].ToString();
-                    if (yy == null || yy.Length < 1)
+                    string resourceAlias = Application.Current.Resources["Alias"].ToString();
+                    if (resourceAlias == null || resourceAlias.Length < 1)
                     {
                         Application.Current.Resources["Alias"] = comboAliases.Text;
                     }                
@@ -3453,25 +3426,24 @@ namespace DalvaZa
                     return;
                 }
 
-                string yy = theRegion.ToString();
+                string regionText = theRegion.ToString();
 
-                if (yy.Contains("AWS Error: The specified bucket does not exist"))
+                if (regionText.Contains("AWS Error: The specified bucket does not exist"))
                 {                   
                     WizardSaveResult = false;
                     WizardSaveFailMessage = "AWS Error: The bucket you have specified for backups does not exist";
                     return;
                 }
 
-                if (yy.Contains("Error") || yy.Contains("error"))
+                if (regionText.Contains("Error") || regionText.Contains("error"))
                 {
                     WizardSaveResult = false;
                     WizardSaveFailMessage = "AWS Error: The bucket you have specified for backups does not exist";
                     return;
                 }
             }
-            catch (Exception zz)
+            catch (Exception)
             {
-                string yy = zz.Message;
             }
 
             try
@@ -3491,8 +3463,7 @@ namespace DalvaZa
             }
             catch (Exception ex)
             {
-                string death = ex.Message;
-                WizardSaveFailMessage = "Unexpected error #2440: Message: " + death;
+                WizardSaveFailMessage = "Unexpected error #2440: Message: " + ex.Message;
                 WizardSaveResult = false;
             }
         }
@@ -3531,25 +3502,24 @@ namespace DalvaZa
                     return;
                 }
 
-                string yy = theRegion.ToString();
+                string regionText = theRegion.ToString();
 
-                if (yy.Contains("AWS Error: The specified bucket does not exist"))
+                if (regionText.Contains("AWS Error: The specified bucket does not exist"))
                 {
                     WizardSaveResult = false;
                     WizardSaveFailMessage = "AWS Error: The bucket you have specified for backups does not exist";
                     return;
                 }
 
-                if (yy.Contains("Error") || yy.Contains("error"))
+                if (regionText.Contains("Error") || regionText.Contains("error"))
                 {
                     WizardSaveResult = false;
                     WizardSaveFailMessage = "AWS Error: The bucket you have specified for backups does not exist";
                     return;
                 }
             }
-            catch (Exception zz)
+            catch (Exception)
             {
-                string yy = zz.Message;
             }
 
             try
@@ -3569,15 +3539,13 @@ namespace DalvaZa
 
                 // Fourteen digits, year first down to seconds, so the stamps sort in time order as
                 // plain text.
-                string coke = System.DateTime.Now.ToString("yyyyMMddHHmmss");
-                activeBucket.Saved = coke;
+                activeBucket.Saved = System.DateTime.Now.ToString("yyyyMMddHHmmss");
                 GlobalUtilities.UpdateJobsWithLineItem();
             }
             catch (Exception ex)
             {
-                string death = ex.Message;
                 // A null activeBucket ends up here as well, as an unexpected-error message.
-                WizardSaveFailMessage = "Unexpected error #240: Message: " + death;
+                WizardSaveFailMessage = "Unexpected error #240: Message: " + ex.Message;
                 WizardSaveResult = false;
             }
         }
@@ -3642,22 +3610,22 @@ namespace DalvaZa
 
             string startsWith = myControl.GetType().ToString();
 
-            bool ouch = false;
+            bool isRadListBox = false;
 
-            string wv = string.Empty;
+            string placement = string.Empty;
 
             // List-type Telerik controls get the alternate arrow and offsets below. The bucket
             // list on ConfigureSource is exempt and is placed by its own block further down.
             if (startsWith.IndexOf("Telerik.Windows.Controls.RadListBox") > -1)
             {
-                ouch = true;
+                isRadListBox = true;
             }
 
             try
             {
                 if (myControl.Name == "BucketListSupremeWizard")
                 {
-                    ouch = false;
+                    isRadListBox = false;
                 }
             }
             catch (Exception)
@@ -3691,31 +3659,31 @@ namespace DalvaZa
                 if (heightBelowControl > Balloon.Height) //SHOW BELOW
                 {
                     Console.WriteLine("Show below");
-                    wv += "BELOW|";
+                    placement += "BELOW|";
                 }
                 else //SHOW ABOVE
                 {
                     Console.WriteLine("Show above");
-                    wv += "ABOVE|";
+                    placement += "ABOVE|";
                 }
 
                 if (widthBelowControl > Balloon.Width) //SHOW RIGHT
                 {
                     Console.WriteLine("Show to right");
-                    wv += "RIGHT|";
+                    placement += "RIGHT|";
                 }
                 else //SHOW LEFT
                 {
                     Console.WriteLine("Show to left");
-                    wv += "LEFT|";
+                    placement += "LEFT|";
                 }
 
                 //BELOW LEFT
-                if (wv.Equals("BELOW|LEFT|"))
+                if (placement.Equals("BELOW|LEFT|"))
                 {
                     Console.WriteLine("BELOW|LEFT|");
 
-                    if (!ouch)
+                    if (!isRadListBox)
                     {
                         myArrow = Balloon.TopRightArrow;
 
@@ -3732,11 +3700,11 @@ namespace DalvaZa
                 }
 
                 //BELOW RIGHT
-                if (wv.Equals("BELOW|RIGHT|"))
+                if (placement.Equals("BELOW|RIGHT|"))
                 {
                     Console.WriteLine("BELOW|RIGHT|");
 
-                    if (!ouch)
+                    if (!isRadListBox)
                     {
                         myArrow = Balloon.TopLeftArrow;
 
@@ -3763,11 +3731,11 @@ namespace DalvaZa
                 }
 
                 //ABOVE LEFT
-                if (wv.Equals("ABOVE|LEFT|"))
+                if (placement.Equals("ABOVE|LEFT|"))
                 {
                     Console.WriteLine("ABOVE|LEFT|");
 
-                    if (!ouch)
+                    if (!isRadListBox)
                     {
                         myArrow = Balloon.BottomRightArrow;
 
@@ -3784,11 +3752,11 @@ namespace DalvaZa
                 }
 
                 //ABOVE RIGHT
-                if (wv.Equals("ABOVE|RIGHT|"))
+                if (placement.Equals("ABOVE|RIGHT|"))
                 {
                     Console.WriteLine("ABOVE|RIGHT|");
 
-                    if (!ouch)
+                    if (!isRadListBox)
                     {
                         myArrow = Balloon.BottomLeftArrow;
 
@@ -3862,7 +3830,7 @@ namespace DalvaZa
 
                 myArrow.Visibility = System.Windows.Visibility.Visible;
 
-                System.Console.WriteLine(wv);
+                System.Console.WriteLine(placement);
 
                 Balloon.Owner = Application.Current.MainWindow;
 
@@ -3972,11 +3940,11 @@ namespace DalvaZa
             {
                 if (this.pageTransitionControl.CurrentPage.ToString() == "DalvaZa.Pages.ConfigureSource")
                 {
-                    ConfigureSource xx = (ConfigureSource)this.pageTransitionControl.CurrentPage;
+                    ConfigureSource page = (ConfigureSource)this.pageTransitionControl.CurrentPage;
 
-                    if (xx != null)
+                    if (page != null)
                     {
-                        balloonTarget = xx.comboBackupType;
+                        balloonTarget = page.comboBackupType;
                         arrowTarget = Balloon.RightTopArrow;
                         balloonCaption = "Select a backup type";
                         balloonDetails = "There are several ways to backup your bucket. Please click the link to learn about the differences between them.";
@@ -3996,11 +3964,11 @@ namespace DalvaZa
             {
                 if (this.pageTransitionControl.CurrentPage.ToString() == "DalvaZa.Pages.ConfigureSource")
                 {
-                    ConfigureSource xx = (ConfigureSource)this.pageTransitionControl.CurrentPage;
+                    ConfigureSource page = (ConfigureSource)this.pageTransitionControl.CurrentPage;
 
-                    if (xx != null)
+                    if (page != null)
                     {
-                        balloonTarget = xx.BucketListSupremeWizard;
+                        balloonTarget = page.BucketListSupremeWizard;
                         arrowTarget = Balloon.RightTopArrow;
                         balloonCaption = "Select a bucket to backup";
                         balloonDetails = "Each line item backs up one bucket. Just select the bucket you wish to backup from the \"My Buckets\" list.";
@@ -4018,9 +3986,9 @@ namespace DalvaZa
         {
             if (this.pageTransitionControl.CurrentPage.ToString() == "DalvaZa.Pages.BucketListing")
             {
-                BucketListing xx = (BucketListing)this.pageTransitionControl.CurrentPage;
+                BucketListing page = (BucketListing)this.pageTransitionControl.CurrentPage;
 
-                if (xx != null)
+                if (page != null)
                 {
                     // The prompt appears only while the job has no line items.
                     if (theBuckets != null)
@@ -4031,7 +3999,7 @@ namespace DalvaZa
                         }
                     }
 
-                    balloonTarget = xx.btnNewLineItem;
+                    balloonTarget = page.btnNewLineItem;
                     arrowTarget = Balloon.RightTopArrow;
                     balloonCaption = "Create a new line item";
                     balloonDetails = "Each backup job can contain one or more line items. Each line item represents one bucket you wish to include in the backup job.";
@@ -4098,11 +4066,11 @@ namespace DalvaZa
         private void MakeCreateAliasButtonGreen()
         {
             BrushConverter conv = new BrushConverter();
-            Brush yay = (Brush)conv.ConvertFrom("#27e833");
+            Brush greenBrush = (Brush)conv.ConvertFrom("#27e833");
             // A frozen brush cannot change afterwards, and WPF can share it without tracking
             // changes.
-            yay.Freeze();
-            this.btnCreateAlias.Background = yay;
+            greenBrush.Freeze();
+            this.btnCreateAlias.Background = greenBrush;
             this.btnCreateAlias.Foreground = Brushes.Black;
             btnCreateAlias.FontWeight = FontWeights.Normal;
         }
@@ -4193,29 +4161,27 @@ namespace DalvaZa
             gAccessKey = accessKey;
             gSecretKey = secretKey;
 
-            BackgroundWorker foo = new BackgroundWorker();
+            BackgroundWorker worker = new BackgroundWorker();
 
-            foo.DoWork += (s, ev) =>
+            worker.DoWork += (s, ev) =>
             {
                 TestForValidAWSKeypairBalloonValidation(gAccessKey, gSecretKey);
             };
 
-            foo.RunWorkerCompleted += (s, ev) =>
+            worker.RunWorkerCompleted += (s, ev) =>
             {
                 TestForValidAWSKeypairCompletedValidation();
             };
 
-            foo.RunWorkerAsync();
+            worker.RunWorkerAsync();
         }
 
         private static bool TestForValidAWSKeypairBalloonValidation(string accesskey, string secretkey)
         {
             try
             {
-                AmazonS3Config xxxyyyzz = new AmazonS3Config();
-
-                _weldatoS3ClientZZ = (Amazon.S3.AmazonS3Client)Amazon.AWSClientFactory.CreateAmazonS3Client(accesskey, secretkey);
-                ListBucketsResponse response = _weldatoS3ClientZZ.ListBuckets();
+                _weldatoS3Client = (Amazon.S3.AmazonS3Client)Amazon.AWSClientFactory.CreateAmazonS3Client(accesskey, secretkey);
+                ListBucketsResponse response = _weldatoS3Client.ListBuckets();
 
                 if (response != null)
                 {

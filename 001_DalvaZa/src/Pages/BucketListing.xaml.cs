@@ -58,7 +58,7 @@ namespace DalvaZa.Pages
             {
                 mainWindow.hidebusy();
             }
-            catch (Exception exGeneralError)
+            catch (Exception)
             {
                 //we're probably shutting down
             }
@@ -148,7 +148,7 @@ namespace DalvaZa.Pages
                     {
                         timer.Tick -= new EventHandler(Timer_TickNewLineItem);
                     }
-                    catch (Exception exGeneralError)
+                    catch (Exception)
                     {
                         //release from the stack
                     }
@@ -194,7 +194,7 @@ namespace DalvaZa.Pages
             {
                 mainWindow.pageTransitionControl.ActivateScrollViewer(true);
             }
-            catch (Exception exGeneralError)
+            catch (Exception)
             {
                 //release from the stack
             }            
@@ -272,16 +272,14 @@ namespace DalvaZa.Pages
                             RadGridViewBucketsForJob.ScrollIntoView(RadGridViewBucketsForJob.SelectedItem);
                             RadGridViewBucketsForJob.BringIndexIntoView(mainWindow.stateManagerGrid.Recno);
                         }
-                        catch (Exception ai)
+                        catch (Exception)
                         {
-                            string err = ai.Message;
                         }
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string err = ex.Message;
             }
         }
 
@@ -301,7 +299,7 @@ namespace DalvaZa.Pages
                 }
 
             }
-            catch (Exception exAny)
+            catch (Exception)
             {
             }
 
@@ -322,7 +320,7 @@ namespace DalvaZa.Pages
                     mainWindow.stateManagerGrid.ActiveJob = string.Empty;
                     mainWindow.stateManagerGrid.Recno = -1;
                 }
-                catch (Exception exnew)
+                catch (Exception)
                 {
                     //no selected line item
                 } 
@@ -445,7 +443,7 @@ namespace DalvaZa.Pages
                     mainWindow.ErrorMessage("Delete failed", MainWindow.WizardSaveFailMessage);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 //release from the stack
             }

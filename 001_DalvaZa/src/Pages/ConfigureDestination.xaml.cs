@@ -48,7 +48,7 @@ namespace DalvaZa.Pages
                 mainWindow.hidebusy();
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -69,9 +69,8 @@ namespace DalvaZa.Pages
                 comboRegions.DisplayMemberPath = "RegionName";
                 comboRegions.SelectedValuePath = "Region";
             }
-            catch (Exception ex2)
+            catch (Exception)
             {
-                string msg2 = ex2.Message;
                 mainWindow.hidebusy();
             }
 
@@ -79,7 +78,7 @@ namespace DalvaZa.Pages
             {
                 HandleCapsLock2();
             }
-            catch (Exception ex3)
+            catch (Exception)
             {
                 mainWindow.hidebusy();
             }
@@ -96,7 +95,7 @@ namespace DalvaZa.Pages
         /// Wired to KeyDown on the whole control, so the caps-lock state is rechecked on every key
         /// press inside the page.
         /// </summary>
-        private void ConfigureDetainationTestForCapsLockOnKeypress(object sender, KeyEventArgs e)
+        private void ConfigureDestinationTestForCapsLockOnKeypress(object sender, KeyEventArgs e)
         {
             HandleCapsLock2();
         }
@@ -158,7 +157,7 @@ namespace DalvaZa.Pages
                     ValidationErrorMessage("Illegal Region For Bucket", "You cannot set region to " + selectedRegion + " because bucket, \"" + bucketName + "\" already exists in " + this.comboRegions.Text);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
 
@@ -193,7 +192,7 @@ namespace DalvaZa.Pages
 
 
                 }
-                catch (Exception x)
+                catch (Exception)
                 {
                     mainWindow.hidebusy();
 
@@ -230,7 +229,7 @@ namespace DalvaZa.Pages
 
 
             }
-            catch (Exception xxx)
+            catch (Exception)
             {
                 mainWindow.hidebusy();
 
@@ -258,7 +257,7 @@ namespace DalvaZa.Pages
                 errorMessages = sErr;
 
             }
-            catch (Exception x)
+            catch (Exception)
             {
 
             }
@@ -273,7 +272,7 @@ namespace DalvaZa.Pages
                     this.BucketTarget.Text = MainWindow.targetBackupBucket;
 
                 }
-                catch (Exception x)
+                catch (Exception)
                 {
 
                 }
@@ -294,7 +293,7 @@ namespace DalvaZa.Pages
                     }
 
                 }
-                catch (Exception x3)
+                catch (Exception)
                 {
 
                 }
@@ -304,7 +303,7 @@ namespace DalvaZa.Pages
                     this.comboValue.Content = MainWindow.locationConstraintBackupBucket;
 
                 }
-                catch (Exception x44)
+                catch (Exception)
                 {
 
                 }
@@ -319,7 +318,7 @@ namespace DalvaZa.Pages
                     ShowErrorIcon();
                 }
             }
-            catch (Exception x)
+            catch (Exception)
             {
 
             }
@@ -485,7 +484,7 @@ namespace DalvaZa.Pages
 
                
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
               
@@ -609,7 +608,7 @@ namespace DalvaZa.Pages
 
 
                         }
-                        catch (Exception exx)
+                        catch (Exception)
                         {
 
 
@@ -872,7 +871,7 @@ namespace DalvaZa.Pages
 
                     SyncUIWithAWS(activeAlias);
                 }
-                catch (Exception syncEx)
+                catch (Exception)
                 {
 
 
@@ -923,7 +922,7 @@ namespace DalvaZa.Pages
                 // Cancel restores the text box to the saved global bucket name.
                 this.BucketTarget.Text = MainWindow.targetBackupBucket;
             }
-            catch (Exception exxx)
+            catch (Exception)
             {
 
             }

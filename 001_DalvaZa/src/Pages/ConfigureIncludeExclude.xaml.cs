@@ -38,7 +38,7 @@ namespace DalvaZa.Pages
         private MainWindow mainWindow = (MainWindow)System.Windows.Application.Current.MainWindow;
         private static string gAccessKey;
         private static string gSecretKey;
-        public static AmazonS3Client _weldatoS3ClientZZ;
+        public static AmazonS3Client _weldatoS3Client;
         GlobalUtilities globalUtil = new GlobalUtilities();
         private List<string> theTargetList = new List<string>();
         private List<string> theFolderList = new List<string>();
@@ -218,9 +218,8 @@ namespace DalvaZa.Pages
                 listBoxBucketTarget.ItemsSource = theTargetList;
                 listBoxBucketTarget.Items.Refresh();
             }
-            catch (Exception theException)
+            catch (Exception)
             {
-                string strTargets = theException.Message;
             }
 
         }
@@ -257,9 +256,8 @@ namespace DalvaZa.Pages
                 }
                 listBoxBucketTarget.Items.Refresh();
             }
-            catch (Exception theException)
+            catch (Exception)
             {
-                string strTargets = theException.Message;
             }
         }
 
@@ -392,8 +390,8 @@ namespace DalvaZa.Pages
             AmazonS3Config configS3 = new AmazonS3Config();
             // The static client is replaced, and the previous one disposed, every time folders are
             // listed, so all instances of this page share the last one created.
-            if (_weldatoS3ClientZZ != null) { _weldatoS3ClientZZ.Dispose(); }
-            _weldatoS3ClientZZ = (AmazonS3Client)AWSClientFactory.CreateAmazonS3Client(gAccessKey, gSecretKey);
+            if (_weldatoS3Client != null) { _weldatoS3Client.Dispose(); }
+            _weldatoS3Client = (AmazonS3Client)AWSClientFactory.CreateAmazonS3Client(gAccessKey, gSecretKey);
             
             try
             {
@@ -404,24 +402,24 @@ namespace DalvaZa.Pages
 
                 do
                 {
-                    var response = _weldatoS3ClientZZ.ListObjects(s3Request);
+                    var response = _weldatoS3Client.ListObjects(s3Request);
                     {
                         var folders = response.CommonPrefixes;
                         // Folders are added in parallel, so List<T> is only touched under the lock
                         // and the order they arrive in is random. The Sort below restores a stable
                         // order.
-                        Parallel.ForEach(folders, (folders1) =>
+                        Parallel.ForEach(folders, (prefix) =>
                         {
-                            var sz = folders1.ToString();
-                            int size = sz.LastIndexOf('/');
+                            var folderName = prefix.ToString();
+                            int size = folderName.LastIndexOf('/');
                             // A common prefix ends with the delimiter. For example, "photos/"
                             // becomes "photos", so the list shows bare top-level folder names.
-                            sz = size > -1 ? sz.Substring(0, size): sz;
-                            if (sz != null && sz.Trim().Length > 0)
+                            folderName = size > -1 ? folderName.Substring(0, size): folderName;
+                            if (folderName != null && folderName.Trim().Length > 0)
                             {
                                 lock (theFolderList)
                                 {
-                                    theFolderList.Add(sz);
+                                    theFolderList.Add(folderName);
                                 }
                             }
                         });
@@ -615,9 +613,8 @@ namespace DalvaZa.Pages
 
                 mainWindow.hidebusy();
             }
-            catch (Exception s)
+            catch (Exception)
             {
-                string ss = s.Message;
             }
         }
 
@@ -633,9 +630,8 @@ namespace DalvaZa.Pages
                 listBoxBucketTarget.Visibility = Visibility.Collapsed;
                 chkRootdown.Visibility = Visibility.Collapsed;
             }
-            catch (Exception s)
+            catch (Exception)
             {
-                string ss = s.Message;
             }
 
         }

@@ -102,7 +102,7 @@ namespace DalvaZa.Pages
                                 TheEmailLicense.Content = "License Active";
                             }
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                         }
 
@@ -324,12 +324,12 @@ namespace DalvaZa.Pages
                 string keyPath = GlobalUtilities.encryptionKeyPath;
 
                 // retrieve the AWS credentials stored for the alias
-                List<string> credz = this.globalUtil.ReturnAWSCredentialsByAliasEncrypted(activeAlias);
+                List<string> credentials = this.globalUtil.ReturnAWSCredentialsByAliasEncrypted(activeAlias);
 
                 // The list must hold at least two entries, the access key first and the secret
                 // second. Fewer throws ArgumentOutOfRangeException.
-                string sAccessKey = credz[0].ToString();
-                string sPass = credz[1].ToString();
+                string sAccessKey = credentials[0].ToString();
+                string sPass = credentials[1].ToString();
 
                 string sTarget = MainWindow.targetBackupBucket;
                 string sBBPath = AppDomain.CurrentDomain.BaseDirectory;
@@ -476,9 +476,8 @@ namespace DalvaZa.Pages
                     // so the existing folder is reused.
                     scheduleService.RootFolder.CreateFolder("DalvaZa", (System.Security.AccessControl.GenericSecurityDescriptor)null);
                 }
-                catch (Exception exceptor)
+                catch (Exception)
                 {
-                    string ex = exceptor.Message;
                 }
 
                 //fails if folder already exists so we just immediately attempt
@@ -487,10 +486,9 @@ namespace DalvaZa.Pages
                     // Register the task definition in the DalvaZa folder.  
                     scheduleService.GetFolder("DalvaZa").RegisterTaskDefinition(@"DalvaZa-" + MainWindow.ActiveBackupJob, taskDefinition);
                 }
-                catch (Exception exceptor)
+                catch (Exception ex)
                 {
-                    string ex = exceptor.Message;
-                    this.mainWindow.ErrorMessage("Scheduled task not created", ex);
+                    this.mainWindow.ErrorMessage("Scheduled task not created", ex.Message);
                     return;
                 }
             }
@@ -513,9 +511,8 @@ namespace DalvaZa.Pages
                     GetData(service.GetFolder(@"\"), tasks);
                 }
             }
-            catch (Exception exceptions)
+            catch (Exception)
             {
-                string exx = exceptions.Message;
             }
 
             string messaggio = "Please launch the Windows Task Scheduler to finish configuring your job.\n\n"
@@ -563,15 +560,13 @@ namespace DalvaZa.Pages
                 // example, "C:\BB\Logs\Completed\" becomes "c:\bb\logs". The quotes keep a path
                 // with spaces as one explorer argument.
                 string logsFolder = (GlobalUtilities.logsPathCompletedJobs.ToLower().Trim()).Replace("completed", "").TrimEnd('\\');
-                ProcessStartInfo windowz = new ProcessStartInfo();
-                windowz.FileName = "explorer.exe";
-                windowz.Arguments = "\"" + logsFolder + "\"";
-                System.Diagnostics.Process.Start(windowz);
+                ProcessStartInfo explorerStartInfo = new ProcessStartInfo();
+                explorerStartInfo.FileName = "explorer.exe";
+                explorerStartInfo.Arguments = "\"" + logsFolder + "\"";
+                System.Diagnostics.Process.Start(explorerStartInfo);
             }
-            catch (Exception exceptor)
+            catch (Exception)
             {
-                string om = exceptor.Message;
-
                 this.mainWindow.ShowErrorMessage("Cannot launch windows explorer", "An exception was encountered. It is possible that your anti-virus or security software has blocked DalvaZa from opening the windows explorer. If this is the case you will need to create an unblock rule.");
             }
         }

@@ -77,8 +77,7 @@ namespace DalvaZa.Pages
                     }
                     catch (Exception ex)
                     {
-                        string msg = ex.Message;
-                        mainWindow.ErrorMessage("Exception encountered", "Error #39: " + msg);
+                        mainWindow.ErrorMessage("Exception encountered", "Error #39: " + ex.Message);
                     }
                 }
             }
@@ -153,8 +152,7 @@ namespace DalvaZa.Pages
             }
             catch (Exception ex)
             {
-                string msg = ex.Message;
-                MessageBox.Show(msg);
+                MessageBox.Show(ex.Message);
             }
             finally
             {
@@ -229,12 +227,12 @@ namespace DalvaZa.Pages
             if (timer == null) { timer = new DispatcherTimer(); }
             timer.Interval = TimeSpan.FromMilliseconds(1000);
             timer.IsEnabled = true;
-            try { timer.Tick -= Timer_TickBallonBucketList; } catch (Exception) { }
-            timer.Tick += Timer_TickBallonBucketList;            
+            try { timer.Tick -= Timer_TickBalloonBucketList; } catch (Exception) { }
+            timer.Tick += Timer_TickBalloonBucketList;            
             #endregion
         }
 
-        private void Timer_TickBallonBucketList(object sender, EventArgs e)
+        private void Timer_TickBalloonBucketList(object sender, EventArgs e)
         {
             // A source name of two or more characters returns here, and the timer keeps running.
             // The balloon is shown, and the timer stopped, only while the source text is empty or
@@ -389,9 +387,8 @@ namespace DalvaZa.Pages
                         }
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string msg = ex.Message;
                 }
 
                
@@ -405,9 +402,8 @@ namespace DalvaZa.Pages
                     mainWindow.PopBalloon();
                     EntererInfo = true;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string msg = ex.Message;
                 }
 
                 try
@@ -417,17 +413,15 @@ namespace DalvaZa.Pages
                     activeBucket.Source = this.BucketListSupremeWizard.SelectedItem.ToString();
                     UpdateTarget();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string msg = ex.Message;
                 }
                 try
                 {
                     UpdateBucketSourceRegion();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string msg = ex.Message;
                 }
 
                 try
