@@ -19,7 +19,7 @@ namespace DalvaZa.Tests
 
         internal Engine(AmazonS3Client client, string globalBucket, string destination, bool snapshot = false, string stamp = "")
         {
-            _weldatoS3ClientZZ = client;
+            _weldatoS3Client = client;
             weldato.globalBucket = globalBucket;
             destinationFolder = destination;
             typeof(weldato).GetField("bSnapshotMode", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, snapshot);
@@ -189,7 +189,7 @@ namespace DalvaZa.Tests
             var errors = new StringWriter();
             new Engine(s3.Client(), backup, "den");
             weldato.myErrorListener = new TextWriterTraceListener(errors);
-            weldato._weldatoS3ClientZZ = s3.Client("AKIAWRONG", "wrong");
+            weldato._weldatoS3Client = s3.Client("AKIAWRONG", "wrong");
 
             bool copied = weldato.NewSchoolInfiniteCopyWithMetrics(source, new S3Object { Key = "a.txt", ETag = "\"x\"" });
 

@@ -49,7 +49,7 @@ namespace DalvaZa
 
         static string accesskey = String.Empty;
         static string secretkey = String.Empty;
-        internal static AmazonS3Client _weldatoS3ClientZZ = null;
+        internal static AmazonS3Client _weldatoS3Client = null;
 
         static bool bSnapshotMode = false;
         static string stamp = String.Empty;
@@ -174,11 +174,9 @@ namespace DalvaZa
 
                         if (args[4] != null)
                         {
-                            string[] FindMeaningInFolderStructure = jobsFileX.Split('\\');
-                            int IntegerCounter = FindMeaningInFolderStructure.Length;
-                            int NewInteger = IntegerCounter - 2;
-                            string Meaning = FindMeaningInFolderStructure[NewInteger];
-                            Console.Write(Meaning);
+                            string[] jobPathParts = jobsFileX.Split('\\');
+                            string aliasFolder = jobPathParts[jobPathParts.Length - 2];
+                            Console.Write(aliasFolder);
 
                             appDataFolderRoot = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
                             appDataFolderRoot = appDataFolderRoot + "\\DalvaZa";
@@ -192,7 +190,7 @@ namespace DalvaZa
 
                                 if (tAlias != null && tAlias.Length > 0)
                                 {
-                                    if (tAlias.ToLower().Trim().Equals(Meaning.ToLower().Trim()))
+                                    if (tAlias.ToLower().Trim().Equals(aliasFolder.ToLower().Trim()))
                                     {
                                         globalBucket = node.Attribute("backupbucket").Value;
                                     }
@@ -233,8 +231,7 @@ namespace DalvaZa
                     }
                     catch (Exception exx)
                     {
-                        string exMess = exx.Message;
-                        WriteToCustomErrorLog("Exception Encountered Msg: " + exMess);
+                        WriteToCustomErrorLog("Exception Encountered Msg: " + exx.Message);
                     }
 
                     try
@@ -246,8 +243,7 @@ namespace DalvaZa
                     }
                     catch (Exception exControl)
                     {
-                        string exMesg = exControl.Message;
-                        WriteToCustomErrorLog("Exception Encountered Msg: " + exMesg);
+                        WriteToCustomErrorLog("Exception Encountered Msg: " + exControl.Message);
                     }
 
                 }
@@ -391,9 +387,9 @@ namespace DalvaZa
                 accesskey = weldato.Decrypt(access);
                 secretkey = weldato.Decrypt(password);
 
-                _weldatoS3ClientZZ = new AmazonS3Client(accesskey, secretkey);
+                _weldatoS3Client = new AmazonS3Client(accesskey, secretkey);
 
-                weldato kk = new weldato();
+                weldato engine = new weldato();
 
                 XDocument xdoc_jobs = null;
 
@@ -554,8 +550,7 @@ namespace DalvaZa
                         }
                         catch (Exception exSubSet)
                         {
-                            string subSetMsg = exSubSet.Message;
-                            WriteToCustomErrorLog("Exception Encountered Msg: " + subSetMsg);
+                            WriteToCustomErrorLog("Exception Encountered Msg: " + exSubSet.Message);
                         }
 
                         try
@@ -603,7 +598,7 @@ namespace DalvaZa
 
                                         try
                                         {
-                                            long[] folderCounts = kk.WeldatoKotoCopyExcludeSingleFolder(sSource, sDestination, null, mFolders, bSync, folder);
+                                            long[] folderCounts = engine.WeldatoKotoCopyExcludeSingleFolder(sSource, sDestination, null, mFolders, bSync, folder);
                                             iListed += folderCounts[0];
                                             iCopied += folderCounts[1];
                                             iSkipped += folderCounts[2];
@@ -611,19 +606,17 @@ namespace DalvaZa
                                         }
                                         catch (Exception exFolder)
                                         {
-                                            string folderMsg = exFolder.Message;
-                                            WriteToCustomErrorLog("Exception Encountered Msg: " + folderMsg);
+                                            WriteToCustomErrorLog("Exception Encountered Msg: " + exFolder.Message);
                                         }
 
                                         if (bSync == "true")
                                         {
-                                            iDeleted += kk.WeldatoKotoCopySyncByFolder(sSource, sDestination, null, mFolders, bSync, ExcludeArrayFolders, SubSetArrayFolders, folder);
+                                            iDeleted += engine.WeldatoKotoCopySyncByFolder(sSource, sDestination, null, mFolders, bSync, ExcludeArrayFolders, SubSetArrayFolders, folder);
                                         }
                                     }
                                     catch (Exception exLoop)
                                     {
-                                        string loopMsg = exLoop.Message;
-                                        WriteToCustomErrorLog("Exception Encountered Msg: " + loopMsg);
+                                        WriteToCustomErrorLog("Exception Encountered Msg: " + exLoop.Message);
                                     }
                                 }
 
@@ -657,8 +650,7 @@ namespace DalvaZa
                             }
                             catch (Exception exExcludeJob)
                             {
-                                string excludeJobMsg = exExcludeJob.Message;
-                                WriteToCustomErrorLog("Exception Encountered Msg: " + excludeJobMsg);
+                                WriteToCustomErrorLog("Exception Encountered Msg: " + exExcludeJob.Message);
                                 continue;
                             }
                         }
@@ -697,7 +689,7 @@ namespace DalvaZa
 
                                         try
                                         {
-                                            long[] folderCounts = kk.WeldatoKotoCopyIncludeSingleFolder(sSource, sDestination, null, mFolders, bSync, folder);
+                                            long[] folderCounts = engine.WeldatoKotoCopyIncludeSingleFolder(sSource, sDestination, null, mFolders, bSync, folder);
                                             iListed += folderCounts[0];
                                             iCopied += folderCounts[1];
                                             iSkipped += folderCounts[2];
@@ -705,19 +697,17 @@ namespace DalvaZa
                                         }
                                         catch (Exception exFolder)
                                         {
-                                            string folderMsg = exFolder.Message;
-                                            WriteToCustomErrorLog("Exception Encountered Msg: " + folderMsg);
+                                            WriteToCustomErrorLog("Exception Encountered Msg: " + exFolder.Message);
                                         }
 
                                         if (bSync == "true")
                                         {
-                                            iDeleted += kk.WeldatoKotoCopySyncByFolder(sSource, sDestination, null, mFolders, bSync, ExcludeArrayFolders, SubSetArrayFolders, folder);
+                                            iDeleted += engine.WeldatoKotoCopySyncByFolder(sSource, sDestination, null, mFolders, bSync, ExcludeArrayFolders, SubSetArrayFolders, folder);
                                         }
                                     }
                                     catch (Exception exLoop)
                                     {
-                                        string loopMsg = exLoop.Message;
-                                        WriteToCustomErrorLog("Exception Encountered Msg: " + loopMsg);
+                                        WriteToCustomErrorLog("Exception Encountered Msg: " + exLoop.Message);
                                     }
                                 }
 
@@ -758,12 +748,11 @@ namespace DalvaZa
 
                         try
                         {
-                            kk.WeldatoKotoCopy(sSource, sDestination, null, mFolders, bSync, ExcludeArrayFolders, SubSetArrayFolders);
+                            engine.WeldatoKotoCopy(sSource, sDestination, null, mFolders, bSync, ExcludeArrayFolders, SubSetArrayFolders);
                         }
                         catch (Exception exCopy)
                         {
-                            string copyMsg = exCopy.Message;
-                            WriteToConsole(copyMsg);
+                            WriteToConsole(exCopy.Message);
                         }
 
                         CalculateElapsedTime(lineItemStart);
@@ -782,8 +771,7 @@ namespace DalvaZa
                 }
                 catch (Exception exJobs)
                 {
-                    string jobsMsg = exJobs.Message;
-                    WriteToCustomErrorLog("Exception Encountered Msg: " + jobsMsg);
+                    WriteToCustomErrorLog("Exception Encountered Msg: " + exJobs.Message);
                 }
 
                 WriteToCompletedLog("FINISHED_JOB");
@@ -839,7 +827,7 @@ namespace DalvaZa
                             string decryptedEmailAddress = Decrypt(emailAddress);
 
                             //for notification services
-                            string str3 = QuoteArgument(decryptedEmailAddress) + " " + QuoteArgument(fullLogErrorParameterEmailNotificationService) + " " + QuoteArgument(fullLogCompletedParameterEmailNotificationService) + " " + QuoteArgument(MachineGUI) + " " + QuoteArgument(jName) + " " + QuoteArgument(UserLicenseInfo);
+                            string notifierArguments = QuoteArgument(decryptedEmailAddress) + " " + QuoteArgument(fullLogErrorParameterEmailNotificationService) + " " + QuoteArgument(fullLogCompletedParameterEmailNotificationService) + " " + QuoteArgument(MachineGUI) + " " + QuoteArgument(jName) + " " + QuoteArgument(UserLicenseInfo);
 
                             try
                             {
@@ -928,7 +916,7 @@ namespace DalvaZa
 
                             try
                             {
-                                ExecuteCommander("SolveRa.exe", str3);
+                                ExecuteCommander("SolveRa.exe", notifierArguments);
                                 
                             }
                             catch (Exception) { };
@@ -937,7 +925,7 @@ namespace DalvaZa
                             {
                                 if (bRealErrorFound)
                                 {
-                                    ExecuteCommander("CyteBex.exe", str3);
+                                    ExecuteCommander("CyteBex.exe", notifierArguments);
                                 }
                             }
                             catch (Exception) { };
@@ -946,7 +934,6 @@ namespace DalvaZa
                         }
                         catch (Exception ex)
                         {
-                            string problem = ex.Message;
                             WriteToErrorLog(ex);
                         }
 
@@ -991,7 +978,7 @@ namespace DalvaZa
             {
                 currentFilePath = System.Reflection.Assembly.GetExecutingAssembly().Location;
             }
-            catch (Exception wx1) { };
+            catch (Exception) { };
 
             string action = Path.GetDirectoryName(currentFilePath);
 
@@ -1039,8 +1026,7 @@ namespace DalvaZa
             }
             catch (Exception es)
             {
-                string eMsg = es.Message;
-                WriteToConsole(eMsg);
+                WriteToConsole(es.Message);
             }
 
             return elapsedTime;
@@ -1072,8 +1058,7 @@ namespace DalvaZa
             }
             catch (Exception ex)
             {
-                string sError = ex.Message;
-                WriteToCustomErrorLog("Exception Encountered Msg: " + sError);
+                WriteToCustomErrorLog("Exception Encountered Msg: " + ex.Message);
             }
 
             return sReturnValue;
@@ -1143,7 +1128,7 @@ namespace DalvaZa
 
                 encryptedText = Encoding.UTF8.GetString(plainTextBytes, 0, decryptedByteCount).TrimEnd("\0".ToCharArray());
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return encryptedText;
             }
@@ -1155,7 +1140,7 @@ namespace DalvaZa
         {
             byte[] combinedBytes = new byte[32];
 
-            /* Gerante the SALT_BYTES worth of random bytes */
+            /* Generate the SALT_BYTES worth of random bytes */
             byte[] tempBytes = System.Guid.NewGuid().ToByteArray();
             for (int i = 0; i < SALT_BYTES; i++)
             {
@@ -1192,15 +1177,15 @@ namespace DalvaZa
             return (Math.Sign(byteCount) * num).ToString() + " " + suf[place];
         }
 
-        internal static void WriteToConsole(string spititout)
+        internal static void WriteToConsole(string message)
         {
             try
             {
-                Console.WriteLine(spititout);
+                Console.WriteLine(message);
 
-                if (spititout.ToLower().IndexOf("maximum number of retry attempts reached") > -1)
+                if (message.ToLower().IndexOf("maximum number of retry attempts reached") > -1)
                 {
-                    WriteToCustomErrorLog("Probable connectivity issue detected: " + spititout + ". ");
+                    WriteToCustomErrorLog("Probable connectivity issue detected: " + message + ". ");
                 }
             }
             catch (Exception)
@@ -1241,7 +1226,7 @@ namespace DalvaZa
             {
                 msg = HttpUtility.HtmlEncode(msg);
             }
-            catch (Exception exlogErr) { };
+            catch (Exception) { };
 
             try
             {
@@ -1261,7 +1246,7 @@ namespace DalvaZa
                             myErrorListener.WriteLine("</ens>");
                         }
                     }
-                    catch (Exception exek) { };
+                    catch (Exception) { };
 
                     myErrorListener.WriteLine("<header>");
                     jName = Path.GetFileNameWithoutExtension(jobsFileX);
@@ -1341,7 +1326,7 @@ namespace DalvaZa
                             myCompletedListener.WriteLine("</ens>");
                         }
                     }
-                    catch (Exception exyy) { };
+                    catch (Exception) { };
 
                     myCompletedListener.WriteLine("<header>");
                     jName = Path.GetFileNameWithoutExtension(jobsFileX);
@@ -1392,24 +1377,23 @@ namespace DalvaZa
             return rValue;
         }
 
-        internal static string massageKey(string keyzo)
+        internal static string massageKey(string key)
         {
             string rValue = String.Empty;
 
             if (bSnapshotMode)
             {
-                keyzo = destinationFolder + "/" + stamp + "/" + keyzo;
-                rValue = keyzo;
+                rValue = destinationFolder + "/" + stamp + "/" + key;
             }
             else
             {
-                rValue = destinationFolder + "/" + keyzo;
+                rValue = destinationFolder + "/" + key;
             }
 
             return rValue;
         }
 
-        protected long WeldatoKotoCopySyncByFolder(string sourceBucket, string dBucky, string[] folderList, string listType, string sync, string[] arrExclude, string[] arrSubset, string prefix)
+        protected long WeldatoKotoCopySyncByFolder(string sourceBucket, string destination, string[] folderList, string listType, string sync, string[] arrExclude, string[] arrSubset, string prefix)
         {
             ListObjectsResponse listObjectsresponse = new ListObjectsResponse();
 
@@ -1417,7 +1401,7 @@ namespace DalvaZa
 
             List<S3Object> iLFP = new List<S3Object>();
 
-            prefix = dBucky + "/" + prefix;
+            prefix = destination + "/" + prefix;
 
             do
             {
@@ -1428,11 +1412,11 @@ namespace DalvaZa
                     requestObject.Marker = listObjectsresponse.NextMarker;
                 }
 
-                listObjectsresponse = _weldatoS3ClientZZ.ListObjects(requestObject);
+                listObjectsresponse = _weldatoS3Client.ListObjects(requestObject);
 
                 Parallel.ForEach(listObjectsresponse.S3Objects, obj =>
                 {
-                    bool boolDidIDelete = NewSchoolSyncDeleteWithMetrics(sourceBucket, dBucky, obj);
+                    bool boolDidIDelete = NewSchoolSyncDeleteWithMetrics(sourceBucket, destination, obj);
                     if (boolDidIDelete)
                     {
                         Interlocked.Increment(ref iDeleted);
@@ -1445,7 +1429,7 @@ namespace DalvaZa
             return iDeleted;
         }
 
-        internal static long WeldatoKotoCopySync(string sourceBucket, string dBucky, string[] folderList, string listType, string sync, string[] arrExclude, string[] arrSubset)
+        internal static long WeldatoKotoCopySync(string sourceBucket, string destination, string[] folderList, string listType, string sync, string[] arrExclude, string[] arrSubset)
         {
             ListObjectsResponse listObjectsresponse = new ListObjectsResponse();
 
@@ -1455,18 +1439,18 @@ namespace DalvaZa
 
             do
             {
-                ListObjectsRequest requestObject = new ListObjectsRequest { Prefix = dBucky + "/", BucketName = globalBucket };
+                ListObjectsRequest requestObject = new ListObjectsRequest { Prefix = destination + "/", BucketName = globalBucket };
 
                 if (listObjectsresponse.IsTruncated)
                 {
                     requestObject.Marker = listObjectsresponse.NextMarker;
                 }
 
-                listObjectsresponse = _weldatoS3ClientZZ.ListObjects(requestObject);
+                listObjectsresponse = _weldatoS3Client.ListObjects(requestObject);
 
                 Parallel.ForEach(listObjectsresponse.S3Objects, obj =>
                 {
-                    bool boolDidIDelete = NewSchoolSyncDeleteWithMetrics(sourceBucket, dBucky, obj);
+                    bool boolDidIDelete = NewSchoolSyncDeleteWithMetrics(sourceBucket, destination, obj);
                     if (boolDidIDelete)
                     {
                         Interlocked.Increment(ref iDeleted);
@@ -1479,7 +1463,7 @@ namespace DalvaZa
             return iDeleted;
         }
 
-        protected long[] WeldatoKotoCopyExcludeSingleFolder(string sourceBucket, string dBucky, string[] folderList, string listType, string sync, string prefix)
+        protected long[] WeldatoKotoCopyExcludeSingleFolder(string sourceBucket, string destination, string[] folderList, string listType, string sync, string prefix)
         {
             long[] returnVals = new long[4];
 
@@ -1498,7 +1482,7 @@ namespace DalvaZa
                     requestObject.Marker = listObjectsresponse.NextMarker;
                 }
 
-                listObjectsresponse = _weldatoS3ClientZZ.ListObjects(requestObject);
+                listObjectsresponse = _weldatoS3Client.ListObjects(requestObject);
 
                 Parallel.ForEach(listObjectsresponse.S3Objects, obj =>
                 {
@@ -1521,7 +1505,7 @@ namespace DalvaZa
                                 {
                                     Interlocked.Add(ref iFootprint, obj.Size);
                                 }
-                                catch (Exception sizexo)
+                                catch (Exception)
                                 { };
                             }
                             else if (!isKeyAFolder(obj.Key))
@@ -1533,8 +1517,7 @@ namespace DalvaZa
                     }
                     catch (Exception ex)
                     {
-                        string exMsg = ex.Message;
-                        WriteToConsole(exMsg);
+                        WriteToConsole(ex.Message);
                     };
 
                 });
@@ -1566,7 +1549,7 @@ namespace DalvaZa
             return rVal;
         }
 
-        protected long[] WeldatoKotoCopyIncludeSingleFolder(string sourceBucket, string dBucky, string[] folderList, string listType, string sync, string prefix)
+        protected long[] WeldatoKotoCopyIncludeSingleFolder(string sourceBucket, string destination, string[] folderList, string listType, string sync, string prefix)
         {
             long[] returnVals = new long[4];
 
@@ -1585,7 +1568,7 @@ namespace DalvaZa
                     requestObject.Marker = listObjectsresponse.NextMarker;
                 }
 
-                listObjectsresponse = _weldatoS3ClientZZ.ListObjects(requestObject);
+                listObjectsresponse = _weldatoS3Client.ListObjects(requestObject);
 
                 Parallel.ForEach(listObjectsresponse.S3Objects, obj =>
                 {
@@ -1608,7 +1591,7 @@ namespace DalvaZa
                                 {
                                     Interlocked.Add(ref iFootprint, obj.Size);
                                 }
-                                catch (Exception sizexo)
+                                catch (Exception)
                                 { };
                             }
                             else if (!isKeyAFolder(obj.Key))
@@ -1620,8 +1603,7 @@ namespace DalvaZa
                     }
                     catch (Exception ex)
                     {
-                        string exMsg = ex.Message;
-                        WriteToConsole(exMsg);
+                        WriteToConsole(ex.Message);
                     };
 
                 });
@@ -1656,7 +1638,7 @@ namespace DalvaZa
                     requestObject.Marker = listObjectsresponse.NextMarker;
                 }
 
-                listObjectsresponse = _weldatoS3ClientZZ.ListObjects(requestObject);
+                listObjectsresponse = _weldatoS3Client.ListObjects(requestObject);
 
                 Parallel.ForEach(listObjectsresponse.S3Objects, obj =>
                 {
@@ -1693,7 +1675,7 @@ namespace DalvaZa
                     requestObject.Marker = listObjectsresponse.NextMarker;
                 }
 
-                listObjectsresponse = _weldatoS3ClientZZ.ListObjects(requestObject);
+                listObjectsresponse = _weldatoS3Client.ListObjects(requestObject);
 
                 Parallel.ForEach(listObjectsresponse.S3Objects, obj =>
                 {
@@ -1712,7 +1694,7 @@ namespace DalvaZa
                         {
                             Interlocked.Add(ref iFootprint, obj.Size);
                         }
-                        catch (Exception sizexo)
+                        catch (Exception)
                         { };
                     }
                     else if (!isKeyAFolder(obj.Key))
@@ -1765,15 +1747,15 @@ namespace DalvaZa
                     requestObject.Marker = listObjectsresponse.NextMarker;
                 }
 
-                listObjectsresponse = _weldatoS3ClientZZ.ListObjects(requestObject);
+                listObjectsresponse = _weldatoS3Client.ListObjects(requestObject);
 
                 List<string> response = listObjectsresponse.CommonPrefixes;
 
-                Parallel.ForEach(response, foldo =>
+                Parallel.ForEach(response, folder =>
                 {
                     lock (topTier)
                     {
-                        topTier.Add(foldo.Replace("/", string.Empty));
+                        topTier.Add(folder.Replace("/", string.Empty));
                     }
                 });
             }
@@ -1797,17 +1779,17 @@ namespace DalvaZa
                     requestObject.Marker = listObjectsresponse.NextMarker;
                 }
 
-                listObjectsresponse = _weldatoS3ClientZZ.ListObjects(requestObject);
+                listObjectsresponse = _weldatoS3Client.ListObjects(requestObject);
 
                 List<Amazon.S3.Model.S3Object> s3Objects = listObjectsresponse.S3Objects;
 
                 List<string> response = s3Objects.Select(s => s.Key).ToList();
 
-                Parallel.ForEach(response, zooty =>
+                Parallel.ForEach(response, key =>
                 {
                     lock (rootDown)
                     {
-                        rootDown.Add(zooty);
+                        rootDown.Add(key);
                     }
                 });
             }
@@ -1816,7 +1798,7 @@ namespace DalvaZa
             return rootDown;
         }
 
-        protected void WeldatoKotoCopy(string sourceBucket, string dBucky, string[] folderList, string listType, string sync, string[] arrExclude, string[] arrSubset)
+        protected void WeldatoKotoCopy(string sourceBucket, string destination, string[] folderList, string listType, string sync, string[] arrExclude, string[] arrSubset)
         {
             try
             {
@@ -1837,7 +1819,7 @@ namespace DalvaZa
 
                     try
                     {
-                        listObjectsresponse = _weldatoS3ClientZZ.ListObjects(requestObject);
+                        listObjectsresponse = _weldatoS3Client.ListObjects(requestObject);
                     }
                     catch (Exception ex)
                     {
@@ -1864,7 +1846,7 @@ namespace DalvaZa
                             {
                                 Interlocked.Add(ref iFootprint, obj.Size);
                             }
-                            catch (Exception sizexo)
+                            catch (Exception)
                             { };
                         }
                         else if (!isKeyAFolder(obj.Key))
@@ -1884,46 +1866,45 @@ namespace DalvaZa
                     {
                         WriteToCompletedLog("Total Size Copied: " + FormatBytes(iFootprint));
                     }
-                    catch (Exception zex)
+                    catch (Exception)
                     {
                         WriteToCompletedLog("Bytes Copied: > " + iFootprint);
                     }
                 }
-                catch (Exception exy) { };
+                catch (Exception) { };
 
                 WriteToCompletedLog("Identical objects skipped: " + iSkipped.ToString().Trim());
 
             }
             catch (Exception ex)
             {
-                string exMesg = ex.Message;
-                WriteToConsole(exMesg);
+                WriteToConsole(ex.Message);
             }
         }
 
-        internal static bool NewSchoolSyncDeleteWithMetrics(string sourceBucket, string dBucky, S3Object obj)
+        internal static bool NewSchoolSyncDeleteWithMetrics(string sourceBucket, string destination, S3Object obj)
         {
             string responseBody = String.Empty;
 
             GetObjectMetadataRequest getObjectMetaDataRequest = new GetObjectMetadataRequest();
 
-            int len1 = Convert.ToString(dBucky.Trim() + "/").Length;
-            string truKey = obj.Key.Remove(0, len1);
+            int prefixLength = (destination.Trim() + "/").Length;
+            string sourceKey = obj.Key.Remove(0, prefixLength);
 
             // A snapshot key holds its stamp folder after the destination, which the source key lacks.
             if (bSnapshotMode)
             {
-                truKey = truKey.Substring(truKey.IndexOf('/') + 1);
+                sourceKey = sourceKey.Substring(sourceKey.IndexOf('/') + 1);
             }
 
             getObjectMetaDataRequest.BucketName = sourceBucket;
-            getObjectMetaDataRequest.Key = truKey;
+            getObjectMetaDataRequest.Key = sourceKey;
 
             bool isMissingFromSrc = false;
 
             try
             {
-                _weldatoS3ClientZZ.GetObjectMetadata(getObjectMetaDataRequest);
+                _weldatoS3Client.GetObjectMetadata(getObjectMetaDataRequest);
             }
             catch (Exception e)
             {
@@ -1931,35 +1912,35 @@ namespace DalvaZa
 
                 isMissingFromSrc = true;
 
-                WriteToConsole(truKey + " " + errorX + " - Synchronizing target with source...");
+                WriteToConsole(sourceKey + " " + errorX + " - Synchronizing target with source...");
             }
 
             if (isMissingFromSrc)
             {
                 DeleteObjectRequest deleteObjectRequest = new DeleteObjectRequest { BucketName = globalBucket, Key = obj.Key };
-                _weldatoS3ClientZZ.DeleteObject(deleteObjectRequest);
+                _weldatoS3Client.DeleteObject(deleteObjectRequest);
             }
 
             return isMissingFromSrc;
         }
 
-        internal static void NewSchoolSyncDelete(string sourceBucket, string dBucky, S3Object obj)
+        internal static void NewSchoolSyncDelete(string sourceBucket, string destination, S3Object obj)
         {
             string responseBody = String.Empty;
 
             GetObjectMetadataRequest getObjectMetaDataRequest = new GetObjectMetadataRequest();
 
-            int len1 = Convert.ToString(dBucky.Trim() + "/").Length;
-            string truKey = obj.Key.Remove(0, len1);
+            int prefixLength = (destination.Trim() + "/").Length;
+            string sourceKey = obj.Key.Remove(0, prefixLength);
 
             getObjectMetaDataRequest.BucketName = sourceBucket;
-            getObjectMetaDataRequest.Key = truKey;
+            getObjectMetaDataRequest.Key = sourceKey;
 
             bool isMissingFromSrc = false;
 
             try
             {
-                _weldatoS3ClientZZ.GetObjectMetadata(getObjectMetaDataRequest);
+                _weldatoS3Client.GetObjectMetadata(getObjectMetaDataRequest);
             }
             catch (Exception e)
             {
@@ -1967,13 +1948,13 @@ namespace DalvaZa
 
                 isMissingFromSrc = true;
 
-                WriteToConsole(truKey + " " + errorX);
+                WriteToConsole(sourceKey + " " + errorX);
             }
 
             if (isMissingFromSrc)
             {
                 DeleteObjectRequest deleteObjectRequest = new DeleteObjectRequest { BucketName = globalBucket, Key = obj.Key };
-                _weldatoS3ClientZZ.DeleteObject(deleteObjectRequest);
+                _weldatoS3Client.DeleteObject(deleteObjectRequest);
             }
         }
 
@@ -2002,26 +1983,25 @@ namespace DalvaZa
                 if (obj.Key.Length < 1)
                 { return false; }
 
-                String zippy = String.Empty;
+                String destinationKey = String.Empty;
 
                 try
                 {
-                    zippy = massageKey(obj.Key);
+                    destinationKey = massageKey(obj.Key);
                 }
                 catch (Exception ex)
                 {
-                    string strEx = ex.Message;
-                    WriteToConsole(strEx);
+                    WriteToConsole(ex.Message);
                 }
 
                 getObjectMetaDataRequest.BucketName = globalBucket;
-                getObjectMetaDataRequest.Key = zippy;
+                getObjectMetaDataRequest.Key = destinationKey;
 
                 bool bWeHaveChecksum = false;
 
                 try
                 {
-                    GetObjectMetadataResponse response = _weldatoS3ClientZZ.GetObjectMetadata(getObjectMetaDataRequest);
+                    GetObjectMetadataResponse response = _weldatoS3Client.GetObjectMetadata(getObjectMetaDataRequest);
 
                     foreach (String key in response.Metadata.Keys)
                     {
@@ -2037,7 +2017,7 @@ namespace DalvaZa
                 {
                     string errorX = e.Message;
                     bWeHaveChecksum = false;
-                    WriteToConsole(zippy + " " + errorX);
+                    WriteToConsole(destinationKey + " " + errorX);
                 }
 
                 if (bWeHaveChecksum)
@@ -2066,7 +2046,7 @@ namespace DalvaZa
                         
                         copyObjectRequest.SourceKey = obj.Key;
 
-                        _weldatoS3ClientZZ.CopyObject(copyObjectRequest);
+                        _weldatoS3Client.CopyObject(copyObjectRequest);
 
                         WriteToConsole("Copied: " + obj.Key);
 
@@ -2097,8 +2077,7 @@ namespace DalvaZa
             }
             catch (Exception ex)
             {
-                string exMessage = ex.Message;
-                WriteToConsole(exMessage);
+                WriteToConsole(ex.Message);
             };
 
             return iCopied;
@@ -2127,26 +2106,25 @@ namespace DalvaZa
                 if (obj.Key.Length < 1)
                 { return; }
 
-                String zippy = String.Empty;
+                String destinationKey = String.Empty;
 
                 try
                 {
-                    zippy = massageKey(obj.Key);
+                    destinationKey = massageKey(obj.Key);
                 }
                 catch (Exception ex)
                 {
-                    string strEx = ex.Message;
-                    WriteToConsole(strEx);
+                    WriteToConsole(ex.Message);
                 }
 
                 getObjectMetaDataRequest.BucketName = globalBucket;
-                getObjectMetaDataRequest.Key = zippy;
+                getObjectMetaDataRequest.Key = destinationKey;
 
                 bool bWeHaveChecksum = false;
 
                 try
                 {
-                    GetObjectMetadataResponse response = _weldatoS3ClientZZ.GetObjectMetadata(getObjectMetaDataRequest);
+                    GetObjectMetadataResponse response = _weldatoS3Client.GetObjectMetadata(getObjectMetaDataRequest);
 
                     foreach (String key in response.Metadata.Keys)
                     {
@@ -2162,7 +2140,7 @@ namespace DalvaZa
                 {
                     string errorX = e.Message;
                     bWeHaveChecksum = false;
-                    WriteToConsole(zippy + " " + errorX);
+                    WriteToConsole(destinationKey + " " + errorX);
                 }
 
                 if (bWeHaveChecksum)
@@ -2195,7 +2173,7 @@ namespace DalvaZa
                         
                         copyObjectRequest.SourceKey = obj.Key;
 
-                        _weldatoS3ClientZZ.CopyObject(copyObjectRequest);
+                        _weldatoS3Client.CopyObject(copyObjectRequest);
 
                         WriteToConsole("Copied: " + obj.Key);
                     }
@@ -2212,8 +2190,7 @@ namespace DalvaZa
             }
             catch (Exception ex)
             {
-                string exMessage = ex.Message;
-                WriteToConsole(exMessage);
+                WriteToConsole(ex.Message);
             };
         }
 
