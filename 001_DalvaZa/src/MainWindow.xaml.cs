@@ -634,9 +634,8 @@ namespace DalvaZa
 
                 wv.JSExtInvoke += new EO.WebBrowser.JSExtInvokeHandler(WebView_JSExtInvoke);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                String ownagent = e.Message;
             }
         }
 

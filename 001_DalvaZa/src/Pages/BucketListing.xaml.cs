@@ -243,8 +243,7 @@ namespace DalvaZa.Pages
             }
             catch (Exception ex)
             {
-                String errmsg = ex.Message;
-                mainWindow.ErrorMessage("Unexpected error encountered", "Error message: " + errmsg);  
+                mainWindow.ErrorMessage("Unexpected error encountered", "Error message: " + ex.Message);  
             }
             finally
             {
@@ -331,8 +330,7 @@ namespace DalvaZa.Pages
             }
             catch (Exception ex)
             {
-                String errmsg = ex.Message;
-                mainWindow.ErrorMessage("Exception encountered","An unexpected error occurred. Message: " + errmsg);
+                mainWindow.ErrorMessage("Exception encountered","An unexpected error occurred. Message: " + ex.Message);
             }
         }
 
