@@ -58,7 +58,7 @@ namespace CyteBex
                     // Counts successful uploads.
                     MainWindow.iMsgCount++;
                 }
-                catch (Exception tEx)
+                catch (Exception)
                 {
                 }
 
@@ -187,7 +187,7 @@ namespace CyteBex
                                 m_mainWindow.ActivateEmailCallCompleted(filePath, MainWindow.email, MainWindow.machineGUI, MainWindow.jName);
                             }
                         }
-                        catch (Exception tEx)
+                        catch (Exception)
                         {
                         }
                     }
@@ -195,7 +195,7 @@ namespace CyteBex
                 m_mainWindow.PostCompletedErrorNotifications();
 
             } //try
-            catch (Exception tEX)
+            catch (Exception)
             {
             }
             finally
@@ -239,14 +239,14 @@ namespace CyteBex
                 {
                     try
                     {
-                        foreach (XElement entry2 in entry.Nodes())
+                        foreach (XElement ensEntry in entry.Nodes())
                         {
                             String tEmail = string.Empty;
 
-                            if (entry2.Attribute("ens") != null)
+                            if (ensEntry.Attribute("ens") != null)
                             {
                                 //Extract ens email
-                                tEmail = entry2.Attribute("ens").Value;
+                                tEmail = ensEntry.Attribute("ens").Value;
                                 // The ens attribute holds the address encrypted; it is stored only
                                 // after decryption.
                                 tEmail = GlobalUtilities.Decrypt(tEmail);
@@ -255,18 +255,18 @@ namespace CyteBex
                                 bEmailFound = true;
                             }
 
-                            if (entry2.Attribute("mguid") != null)
+                            if (ensEntry.Attribute("mguid") != null)
                             {
                                 //Extract machine guid
-                                String tMachineGUI = entry2.Attribute("mguid").Value;
+                                String tMachineGUI = ensEntry.Attribute("mguid").Value;
                                 MainWindow.machineGUI = tMachineGUI;
                                 bmachineGUI = true;
                             }
 
-                            if (entry2.Attribute("jname") != null)
+                            if (ensEntry.Attribute("jname") != null)
                             {
                                 //Extract job name
-                                String tjName = entry2.Attribute("jname").Value;
+                                String tjName = ensEntry.Attribute("jname").Value;
                                 MainWindow.jName = tjName;
                                 bjName = true;
                             }

@@ -134,10 +134,9 @@ namespace CyteBex
                 // RequestSQSProcessing, because they are called by name through EvalScript.
                 this.wv.Url = PREVIEW;
             }
-            catch (Exception excpt)
+            catch (Exception ex)
             {
-                string msg = excpt.Message;
-                System.Console.Write(msg);
+                System.Console.Write(ex.Message);
 
             }
         }
@@ -183,9 +182,8 @@ namespace CyteBex
                     m_external = new External(this);
                     this.wv.JSExtInvoke += WebView_JSExtInvoke;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string msg = ex.Message;
                 }
         }
 
@@ -213,9 +211,9 @@ namespace CyteBex
             }
             catch (Exception exception)
             {
-                string msg2 = exception.Message;
-                System.Console.Write(msg2);
-                System.Windows.MessageBox.Show(msg2);
+                string message = exception.Message;
+                System.Console.Write(message);
+                System.Windows.MessageBox.Show(message);
             }
         }
 
@@ -262,9 +260,9 @@ namespace CyteBex
             return bReturn;
         }
 
-        internal void CallWebPageJSFunctionErrors(string herkyMcGee)
+        internal void CallWebPageJSFunctionErrors(string script)
         {
-            this.wv.EvalScript(herkyMcGee);
+            this.wv.EvalScript(script);
         }
 
         private static string JsString(string value)
@@ -300,8 +298,8 @@ namespace CyteBex
         private bool isEmailApprovedCheckClient(string theEmail)
         {
             bool bReturn = false;
-            GlobalUtilities gu = new GlobalUtilities();
-            if( gu.DoesApprovedEmailExist(theEmail) )
+            GlobalUtilities globalUtil = new GlobalUtilities();
+            if( globalUtil.DoesApprovedEmailExist(theEmail) )
             {
                 bReturn = true;
             }
@@ -316,10 +314,10 @@ namespace CyteBex
                 {
                     // Takes the oldest queued notification without removing it.
                     // theErrorNotificationID records which one was sent to the page.
-                    bbnotification themsg = notificationstackerrors.First();
+                    bbnotification notification = notificationstackerrors.First();
                     bCompletedErrorNotificationsProcessing = true;
-                    theErrorNotificationID = themsg.Idme;
-                    string js = "NotifyUserOfErrors('" + JsString(themsg.Email) + "','" + JsString(themsg.Subject) + "','" + JsString(themsg.HTMLBody) + "','" + JsString(themsg.MachineGUI) + "','" + JsString(themsg.JName) + "');";
+                    theErrorNotificationID = notification.Idme;
+                    string js = "NotifyUserOfErrors('" + JsString(notification.Email) + "','" + JsString(notification.Subject) + "','" + JsString(notification.HTMLBody) + "','" + JsString(notification.MachineGUI) + "','" + JsString(notification.JName) + "');";
                     CallWebPageJSFunctionErrors(js);
                 }
             }
@@ -363,26 +361,24 @@ namespace CyteBex
                         string tmpguid = Guid.NewGuid().ToString();
                         // A new GUID per notification gives subjects like Error_<guid>_, so no two
                         // are the same.
-                        string subjectx = "Error_" + tmpguid + "_";
+                        string subject = "Error_" + tmpguid + "_";
                         bbnotification bbnote = new bbnotification();
                         bbnote.Email = MainWindow.email;
                         bbnote.MachineGUI = MainWindow.machineGUI;
                         bbnote.JName = MainWindow.jName;
                         bbnote.Filename = completedPath;
-                        bbnote.Subject = subjectx;
+                        bbnote.Subject = subject;
                         bbnote.HTMLBody = htmlbody;
                         MainWindow.notificationstackerrors.Add(bbnote);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        String estr = ex.Message;
                     }
                 }
             }
             catch (Exception e)
             {
-                string msg = e.Message;
-                theStatus.Content = "Unexpected error. Message: " + msg;
+                theStatus.Content = "Unexpected error. Message: " + e.Message;
             }
         }
 
@@ -414,14 +410,13 @@ namespace CyteBex
                     theStatus.Content = "Checking for errors...";
                     string js = ParseLog(errorPath);
                     string tmpguid = Guid.NewGuid().ToString();
-                    string subjectx = "Error_" + tmpguid + "_";
-                    CallWebPageJSFunctionErrors("NotifyUserErrorX('" + JsString(email) + "','" + JsString(subjectx) + "','" + JsString(js) + "','" + JsString(machineGUI) + "','" + JsString(jName) + "');");
+                    string subject = "Error_" + tmpguid + "_";
+                    CallWebPageJSFunctionErrors("NotifyUserErrorX('" + JsString(email) + "','" + JsString(subject) + "','" + JsString(js) + "','" + JsString(machineGUI) + "','" + JsString(jName) + "');");
                 }
             }
             catch (Exception e)
             {
-                string msg = e.Message;
-                theStatus.Content = "Unexpected error. Message: " + msg;
+                theStatus.Content = "Unexpected error. Message: " + e.Message;
             }
         }
 
