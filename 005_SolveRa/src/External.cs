@@ -168,21 +168,21 @@ namespace SolveRa
             {
                 foreach (XElement entry in XDocument.Load(fileName).Root.Elements())
                 {
-                    foreach (XElement entry2 in entry.Elements())
+                    foreach (XElement ensEntry in entry.Elements())
                     {
-                        if (entry2.Attribute("ens") != null)
+                        if (ensEntry.Attribute("ens") != null)
                         {
-                            MainWindow.email = GlobalUtilities.Decrypt(entry2.Attribute("ens").Value);
+                            MainWindow.email = GlobalUtilities.Decrypt(ensEntry.Attribute("ens").Value);
                         }
 
-                        if (entry2.Attribute("mguid") != null)
+                        if (ensEntry.Attribute("mguid") != null)
                         {
-                            MainWindow.machineGUI = entry2.Attribute("mguid").Value;
+                            MainWindow.machineGUI = ensEntry.Attribute("mguid").Value;
                         }
 
-                        if (entry2.Attribute("jname") != null)
+                        if (ensEntry.Attribute("jname") != null)
                         {
-                            MainWindow.jName = entry2.Attribute("jname").Value;
+                            MainWindow.jName = ensEntry.Attribute("jname").Value;
                         }
                     }
                 }

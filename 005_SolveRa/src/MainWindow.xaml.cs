@@ -156,7 +156,7 @@ namespace SolveRa
 
                 worker.RunWorkerAsync();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -184,8 +184,7 @@ namespace SolveRa
             }
             catch (Exception ex)
             {
-                string message = ex.Message;
-                Console.Write(message);
+                Console.Write(ex.Message);
             }
 
         }
@@ -198,7 +197,7 @@ namespace SolveRa
                 InitializeBrowserControlCompleted();
 
             }
-            catch (Exception ex1)
+            catch (Exception)
             {
 
             }
@@ -225,9 +224,8 @@ namespace SolveRa
 
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string message = ex.Message;
             }
         }
         private void WebView_JSExtInvoke(object sender, EO.WebBrowser.JSExtInvokeArgs e)
@@ -322,9 +320,9 @@ namespace SolveRa
         #region "WPF Logo Click - Subscribe/Activate"
 
 
-        internal void CallWebPageJSFunctionCompleted(string herkyMcGee)
+        internal void CallWebPageJSFunctionCompleted(string script)
         {
-            wv.EvalScript(herkyMcGee);
+            wv.EvalScript(script);
         }
         internal void ShowErrorMessage(string caption, string msg)
         {
@@ -399,9 +397,9 @@ namespace SolveRa
             bool bret = false;
 
 
-            GlobalUtilities gu = new GlobalUtilities();
+            GlobalUtilities globalUtil = new GlobalUtilities();
 
-            if (gu.DoesApprovedEmailExist(theEmail))
+            if (globalUtil.DoesApprovedEmailExist(theEmail))
             {
                 bret = true;
             }
@@ -480,17 +478,15 @@ namespace SolveRa
                         aNotificationCompleted.HTMLBody = HTMLBody;
                         MainWindow.notificationstackcompleted.Add(aNotificationCompleted);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        string sMessage = ex.Message;
                     }
 
                 }
             }
             catch (Exception ex)
             {
-                string message = ex.Message;
-                theStatus.Content = "Unexpected error. Message: " + message;
+                theStatus.Content = "Unexpected error. Message: " + ex.Message;
             }
 
         }
@@ -510,7 +506,7 @@ namespace SolveRa
                     {
                         ShutItDown();
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                     }
 
@@ -520,8 +516,7 @@ namespace SolveRa
             }
             catch (Exception ex)
             {
-                string message = ex.Message;
-                theStatus.Content = "Unexpected error. Message: " + message;
+                theStatus.Content = "Unexpected error. Message: " + ex.Message;
             }
 
         }
@@ -548,7 +543,7 @@ namespace SolveRa
 
                 worker.RunWorkerAsync();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
