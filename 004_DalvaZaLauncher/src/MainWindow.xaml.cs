@@ -103,18 +103,15 @@ namespace DalvaZaLauncher
                      if (fName.Equals(@"DalvaZa.exe"))
                      {
                         string[] ver = version.Split('.');
-                        string tempid = ver[0];
-
-                        result = tempid;
+                        result = ver[0];
                         break;
 
                      }
 
 
                   }
-                  catch (Exception error)
+                  catch (Exception)
                   {
-                     error.Message.ToString();
                   }
                }
 
@@ -164,7 +161,7 @@ namespace DalvaZaLauncher
                   {
                      System.Diagnostics.Process.Start("DalvaZa.exe");
                   }
-                  catch (Exception er3) { er3.Message.ToString(); }
+                  catch (Exception) { }
                   ShutItDown(); return;
                }
             }
@@ -173,21 +170,19 @@ namespace DalvaZaLauncher
                PassException(e);
             }
 
-            string exact_Location = string.Empty;
+            string execLocation = string.Empty;
 
             try
             {
-               exact_Location = System.Reflection.Assembly.GetExecutingAssembly().Location;
+               execLocation = System.Reflection.Assembly.GetExecutingAssembly().Location;
             }
             catch (Exception error)
             {
                PassException(error);
             }
 
-            string filename_ = Path.GetFileName(exact_Location);
-            string overlayDir = exact_Location.Replace(filename_, "");
-
-            string overlayDirectory = overlayDir;
+            string fileName = Path.GetFileName(execLocation);
+            string overlayDirectory = execLocation.Replace(fileName, "");
 
 
             List<string> exelist = new List<string>();
@@ -211,13 +206,13 @@ namespace DalvaZaLauncher
 
                      msg = msg + fName + " Version: " + version + "\n\n";
 
-                     foreach (exeversions z in theReturn)
+                     foreach (exeversions exe in theReturn)
                      {
-                        if (z.Name.Equals(fName))
+                        if (exe.Name.Equals(fName))
                         {
-                           z.Localversion = version;
+                           exe.Localversion = version;
 
-                           if (z.Fileversion != version)
+                           if (exe.Fileversion != version)
                            {
                               runUpdater = true;
                            }
@@ -233,7 +228,7 @@ namespace DalvaZaLauncher
             }
 
 
-            if (!runUpdater && !theReturn.Any(z => z.IsNextVersionAvailable.Equals("true")))
+            if (!runUpdater && !theReturn.Any(exe => exe.IsNextVersionAvailable.Equals("true")))
             {
                //Just Launch DalvaZa and exit
                try
@@ -241,21 +236,21 @@ namespace DalvaZaLauncher
                   System.Diagnostics.Process.Start("DalvaZa.exe");
                   return;
                }
-               catch (Exception er3) { er3.Message.ToString(); }
+               catch (Exception) { }
             }
 
 
             ////check whether there's a major version update available...
-            foreach (exeversions z in theReturn)
+            foreach (exeversions exe in theReturn)
             {
-               if (z.IsNextVersionAvailable.Equals("true"))
+               if (exe.IsNextVersionAvailable.Equals("true"))
                {
-                  this.fizzylifter.Visibility = System.Windows.Visibility.Hidden;
-                  this.fizzylifter.Height = 25;
+                  this.progressPanel.Visibility = System.Windows.Visibility.Hidden;
+                  this.progressPanel.Height = 25;
 
-                  string marqee_text3 = "A new DalvaZa version is now available...";                        
+                  string marqueeText = "A new DalvaZa version is now available...";                        
                   this.WhatsGoingOn.Text = string.Empty;
-                  this.Marquis.Content = marqee_text3;
+                  this.Marquee.Content = marqueeText;
 
                   bool result = MessageBoxFancy("New version available",
                      "A new major version of DalvaZa is available for purchase.\n\nWould you like to learn more?\n\nNote: If you select OK we will automatically navigate your default browser to our upgrade page on product-site.example");
@@ -268,14 +263,14 @@ namespace DalvaZaLauncher
                }
             }
 
-            this.fizzylifter.Visibility = System.Windows.Visibility.Hidden;
-            this.fizzylifter.Height = 25;
+            this.progressPanel.Visibility = System.Windows.Visibility.Hidden;
+            this.progressPanel.Height = 25;
 
             if (runUpdater)
             {
-               string marqee_text3 = "Your version of DalvaZa is out of date.";
+               string marqueeText = "Your version of DalvaZa is out of date.";
                this.WhatsGoingOn.Text = "Update(s) found...";
-               this.Marquis.Content = marqee_text3;
+               this.Marquee.Content = marqueeText;
 
                bool result = MessageBoxFancy("Updates are available",
                    "Your version of DalvaZa is out of date.\n\nInstall updates now?\n\nPlease note: You will most likely be prompted to give the updater app elevated privileges so that we can download the updates to the DalvaZa installation directory.");
@@ -286,15 +281,14 @@ namespace DalvaZaLauncher
                   {
                      System.Diagnostics.Process.Start(@"DalvaZaUpdater.exe");
                   }
-                  catch (Exception error)
+                  catch (Exception)
                   {
                      try
                      {
                         System.Diagnostics.Process.Start("DalvaZa.exe");
                      }
-                     catch (Exception e2)
-                     { e2.Message.ToString(); }
-                     error.Message.ToString();
+                     catch (Exception)
+                     { }
                   }
 
                }
@@ -304,7 +298,7 @@ namespace DalvaZaLauncher
                   {
                      System.Diagnostics.Process.Start("DalvaZa.exe");
                   }
-                  catch (Exception error) { error.Message.ToString(); }
+                  catch (Exception) { }
                }
 
 
@@ -314,23 +308,23 @@ namespace DalvaZaLauncher
             {
                //no updates to run, launch the app!!
 
-               string marqee_text3 = "Your version of DalvaZa is up to date.";
+               string marqueeText = "Your version of DalvaZa is up to date.";
 
                this.WhatsGoingOn.Text = "This window will close momentarily...";
-               this.Marquis.Content = marqee_text3;
+               this.Marquee.Content = marqueeText;
 
                try
                {
                   System.Diagnostics.Process.Start("DalvaZa.exe");                   
                }
-               catch (Exception er3) { er3.Message.ToString(); }
+               catch (Exception) { }
 
                try
                {
-                  System.ComponentModel.BackgroundWorker test = new System.ComponentModel.BackgroundWorker();
-                  test.DoWork += (object s, System.ComponentModel.DoWorkEventArgs ev) => MainWindow.ShowProgressEmptyStaticMethodTrick(10000); //1000 = 1 sec
-                  test.RunWorkerCompleted += (object s, System.ComponentModel.RunWorkerCompletedEventArgs ev) => ShutItDown();
-                  test.RunWorkerAsync();
+                  System.ComponentModel.BackgroundWorker worker = new System.ComponentModel.BackgroundWorker();
+                  worker.DoWork += (object s, System.ComponentModel.DoWorkEventArgs ev) => MainWindow.ShowProgressEmptyStaticMethodTrick(10000); //1000 = 1 sec
+                  worker.RunWorkerCompleted += (object s, System.ComponentModel.RunWorkerCompletedEventArgs ev) => ShutItDown();
+                  worker.RunWorkerAsync();
                   bDelayedClose = true;
                }
                catch (Exception error)
@@ -379,12 +373,12 @@ namespace DalvaZaLauncher
          try
          {
 
-            this.fizzylifter.Visibility = System.Windows.Visibility.Visible;
-            this.fizzylifter.Height = 100;
-            string marqee_text3 = "Installing update...";
+            this.progressPanel.Visibility = System.Windows.Visibility.Visible;
+            this.progressPanel.Height = 100;
+            string marqueeText = "Installing update...";
 
             this.WhatsGoingOn.Text = String.Empty;
-            this.Marquis.Content = marqee_text3;
+            this.Marquee.Content = marqueeText;
 
             using (var client = new System.Net.WebClient())
             {
@@ -418,7 +412,7 @@ namespace DalvaZaLauncher
 
          if (success)
          {
-            bool result2 = MessageBoxFancy("Successful update",
+            MessageBoxFancy("Successful update",
                   "Component " + exename + " updated successfully.");
          }
       }
@@ -449,12 +443,12 @@ namespace DalvaZaLauncher
             {
                 this.WhatsGoingOn.Text = "Checking for updates...";
 
-                System.ComponentModel.BackgroundWorker test = new System.ComponentModel.BackgroundWorker();
-                test.DoWork += (object s, System.ComponentModel.DoWorkEventArgs ev) => MainWindow.ShowProgressEmptyStaticMethodTrick(1000); //1000 = 1 sec
-                test.RunWorkerCompleted += (object s, System.ComponentModel.RunWorkerCompletedEventArgs ev) => this.CheckForUpdates();
-                test.RunWorkerAsync();
+                System.ComponentModel.BackgroundWorker worker = new System.ComponentModel.BackgroundWorker();
+                worker.DoWork += (object s, System.ComponentModel.DoWorkEventArgs ev) => MainWindow.ShowProgressEmptyStaticMethodTrick(1000); //1000 = 1 sec
+                worker.RunWorkerCompleted += (object s, System.ComponentModel.RunWorkerCompletedEventArgs ev) => this.CheckForUpdates();
+                worker.RunWorkerAsync();
             }
-            catch (System.Exception error)
+            catch (System.Exception)
             {
 
             }
@@ -473,10 +467,8 @@ namespace DalvaZaLauncher
                PassException(error);
             }
 
-            string filename_ = Path.GetFileName(execLocation);
-            string overlayDir = execLocation.Replace(filename_, "");
-
-            string overlayDirectory = overlayDir;
+            string fileName = Path.GetFileName(execLocation);
+            string overlayDirectory = execLocation.Replace(fileName, "");
 
             return overlayDirectory;
         }
@@ -510,13 +502,13 @@ namespace DalvaZaLauncher
                     
                     foreach (System.Xml.Linq.XElement c in doc.Root.Nodes())
                     {
-                        string name_e = c.Attribute("name").Value;
+                        string name = c.Attribute("name").Value;
                         string fileversion = c.Attribute("fileversion").Value;
                         string nextversionavailable = c.Attribute("IsNextVersionAvailable").Value;
 
                         exeversions e = new exeversions();
                         e.LocalPath = overlayDirectory;
-                        e.Name = name_e;
+                        e.Name = name;
                         e.Fileversion = fileversion;
                         e.IsNextVersionAvailable = nextversionavailable;
 
@@ -538,9 +530,9 @@ namespace DalvaZaLauncher
                return versions;
         }
 
-        internal static void ShowProgressEmptyStaticMethodTrick(int hangout)
+        internal static void ShowProgressEmptyStaticMethodTrick(int milliseconds)
         {
-            System.Threading.Thread.Sleep(hangout);
+            System.Threading.Thread.Sleep(milliseconds);
         }
 
         private void MainWindow_LoadedCompleted()
