@@ -96,28 +96,25 @@ namespace DalvaZaUpdater
                 string overlaypath = GetOverlayDirectory();
                 var applicationFiles = new List<string>();
 
-                string[] f = Directory.GetFiles(overlaypath);
-                var myValueisThisExe = string.Empty;
-                foreach (string file in f)
+                string[] files = Directory.GetFiles(overlaypath);
+                foreach (string file in files)
                 {
                     string ext = System.IO.Path.GetExtension(file);
                     if (ext.ToLower().Equals(".exe"))
                     {
                         try
                         {
-                            string thisExe = file;
-                            var filev = GetVersionNumber(thisExe);
-                            var nameo = System.IO.Path.GetFileName(file);
-                            if (nameo.Equals("DalvaZa.exe"))
+                            var fileVersion = GetVersionNumber(file);
+                            var name = System.IO.Path.GetFileName(file);
+                            if (name.Equals("DalvaZa.exe"))
                             {
-                                string[] findMajorVersion = filev.Split('.');
+                                string[] findMajorVersion = fileVersion.Split('.');
                                 var majorVersion = findMajorVersion[0];
                                 return majorVersion;
                             }
                         }
-                        catch(Exception ex)
+                        catch(Exception)
                         {
-                            ex.Message.ToString();
                         }
                     }
                 }
@@ -155,12 +152,12 @@ namespace DalvaZaUpdater
                 {
 
                     #region REACH OUT FOR MANIFEST
-                    var currentmanifesto = new List<exeversions>();
+                    var currentManifest = new List<exeversions>();
 
                     try
                     {
-                        currentmanifesto = GetDalvaZaManifest();
-                        if (currentmanifesto == null || currentmanifesto.Count < 1)
+                        currentManifest = GetDalvaZaManifest();
+                        if (currentManifest == null || currentManifest.Count < 1)
                         {
                             //bad request...Updater will exit gracefully.
                             ShutItDown();
@@ -175,26 +172,23 @@ namespace DalvaZaUpdater
                     #endregion
                     #region THIS_EXE_OVERLAY
 
-                    string me = string.Empty;
+                    string exeLocation = string.Empty;
                     try
-                    { me = Assembly.GetExecutingAssembly().Location; }
+                    { exeLocation = Assembly.GetExecutingAssembly().Location; }
                     catch (Exception ex)
                     {
                         PassException(ex);
                     }
 
-                    var fileName = System.IO.Path.GetFileName(me);
-                    var j = me.Replace(fileName, "");
-                    var updaterOverlayPath = j;
-                    var overlaypath = updaterOverlayPath;
+                    var fileName = System.IO.Path.GetFileName(exeLocation);
+                    var overlaypath = exeLocation.Replace(fileName, "");
                     #endregion
                     #region IteratetoSeeLocalDistro
 
                     var applicationFiles = new List<string>();
-                    string[] f = Directory.GetFiles(overlaypath);
+                    string[] files = Directory.GetFiles(overlaypath);
                     var updateNeeded = false;
-                    var myValueisThisExe = string.Empty;
-                    foreach (string file in f)
+                    foreach (string file in files)
                     {
                         string ext = System.IO.Path.GetExtension(file);
                         if (ext.ToLower().Equals(".exe"))
@@ -202,16 +196,14 @@ namespace DalvaZaUpdater
 
                             try
                             {
-                                string thisExe = file;
-                                var filev = GetVersionNumber(thisExe);
+                                var fileVersion = GetVersionNumber(file);
                                 var name = System.IO.Path.GetFileName(file);
-                                myValueisThisExe += name+" Version: "+filev+ "\n\n";
-                                foreach (var fileitem in currentmanifesto)
+                                foreach (var fileitem in currentManifest)
                                 {
                                     if (fileitem.Name.Equals(name))
                                     {
-                                        fileitem.Localversion = filev;
-                                        if(!fileitem.Fileversion.Equals(filev))
+                                        fileitem.Localversion = fileVersion;
+                                        if(!fileitem.Fileversion.Equals(fileVersion))
                                         {
                                             updateNeeded = true;
                                         }
@@ -230,15 +222,15 @@ namespace DalvaZaUpdater
                     #endregion
                     #region CHECK_FOR_NEXT_VERSION_OF_SOFTWARE
                     Console.WriteLine("Check TheManifesto!");
-                    foreach (var x in currentmanifesto)
+                    foreach (var entry in currentManifest)
                     {
-                        if (x.IsNextVersionAvailable.Equals("true"))
+                        if (entry.IsNextVersionAvailable.Equals("true"))
                         {
-                            fizzylifter.Visibility = System.Windows.Visibility.Hidden;
-                            fizzylifter.Height = 25;
+                            progressPanel.Visibility = System.Windows.Visibility.Hidden;
+                            progressPanel.Height = 25;
                             var updateProcessing = "A new DalvaZa version is now available...";
                             WhatsGoingOn.Text = string.Empty;
-                            Marquis.Content = updateProcessing;
+                            Marquee.Content = updateProcessing;
                             var tryToFindOutMore = MessageBoxFancy("New version available", "A new major version of DalvaZa is available for purchase.\n\nWould you like to learn more?\n\nNote: If you select OK we will automatically navigate your default browser to our upgrade page on product-vendor.example");
                             if (!tryToFindOutMore)
                             {
@@ -255,19 +247,19 @@ namespace DalvaZaUpdater
                     #endregion
 
                     #region DO_UPDATES_IF_FOUND
-                    fizzylifter.Visibility = System.Windows.Visibility.Hidden;
-                    fizzylifter.Height = 25;
+                    progressPanel.Visibility = System.Windows.Visibility.Hidden;
+                    progressPanel.Height = 25;
 
                     if (updateNeeded)
                     {
                         var updateProcessing = "Updates processing...";
                         WhatsGoingOn.Text = "Update(s) found...";
-                        Marquis.Content = updateProcessing;
+                        Marquee.Content = updateProcessing;
                         var performUpdates = true;
                         if (performUpdates)
                         {
 
-                            foreach (var check in currentmanifesto)
+                            foreach (var check in currentManifest)
                             {
                                 if (!check.Localversion.Equals(check.Fileversion))
                                 {
@@ -286,7 +278,7 @@ namespace DalvaZaUpdater
                                     }
                                 }
                             }
-                            fizzylifter.Visibility = System.Windows.Visibility.Hidden;
+                            progressPanel.Visibility = System.Windows.Visibility.Hidden;
                             MessageBoxFancySuccess("Success!", "Updates were installed.\n\nPress OK to launch DalvaZa");
                         }
                         else
@@ -297,9 +289,8 @@ namespace DalvaZaUpdater
                     }
                     else
                     {
-                        var testingNoupdates = "Your version of DalvaZa is up to date.";
                         WhatsGoingOn.Text = "This window will close momentarily...";
-                        Marquis.Content = testingNoupdates;
+                        Marquee.Content = "Your version of DalvaZa is up to date.";
 
                         try
                         {
@@ -341,7 +332,7 @@ namespace DalvaZaUpdater
                         Process.Start("DalvaZa.exe");
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     //it's all over.
                 }
@@ -371,11 +362,11 @@ namespace DalvaZaUpdater
             try
             {
                 //show progress bar
-                fizzylifter.Visibility = System.Windows.Visibility.Visible;
-                fizzylifter.Height = 100;
+                progressPanel.Visibility = System.Windows.Visibility.Visible;
+                progressPanel.Height = 100;
                 var updateProcessing = "Updates processing...";
                 WhatsGoingOn.Text = string.Empty;
-                Marquis.Content = updateProcessing;
+                Marquee.Content = updateProcessing;
             
 
 
@@ -430,7 +421,7 @@ namespace DalvaZaUpdater
                     bg.RunWorkerAsync();
 
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                 }
 
@@ -443,9 +434,9 @@ namespace DalvaZaUpdater
             try
             {
                 WhatsGoingOn.Text = latestUpdate;
-                Marquis.Content = "Operation completed successfully";
+                Marquee.Content = "Operation completed successfully";
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -481,7 +472,7 @@ namespace DalvaZaUpdater
                 bg.RunWorkerAsync();
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -500,9 +491,7 @@ namespace DalvaZaUpdater
             }
 
             var fileName = System.IO.Path.GetFileName(returnValue);
-            var j = returnValue.Replace(fileName, "");
-            var updaterOverlayPath = j;
-            return updaterOverlayPath;
+            return returnValue.Replace(fileName, "");
         }
         internal static List<exeversions> GetDalvaZaManifest()
         {
@@ -544,9 +533,9 @@ namespace DalvaZaUpdater
             return returnValue;
         }
 
-        internal static void ShowProgressEmptyStaticMethodTrick(int hangout)
+        internal static void ShowProgressEmptyStaticMethodTrick(int milliseconds)
         {
-            Thread.Sleep(hangout);
+            Thread.Sleep(milliseconds);
         }
         #endregion
         #region "not implemented"
