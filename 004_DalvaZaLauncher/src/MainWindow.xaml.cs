@@ -170,19 +170,7 @@ namespace DalvaZaLauncher
                PassException(e);
             }
 
-            string execLocation = string.Empty;
-
-            try
-            {
-               execLocation = System.Reflection.Assembly.GetExecutingAssembly().Location;
-            }
-            catch (Exception error)
-            {
-               PassException(error);
-            }
-
-            string fileName = Path.GetFileName(execLocation);
-            string overlayDirectory = execLocation.Replace(fileName, "");
+            string overlayDirectory = GetOverlayDirectory();
 
 
             List<string> exelist = new List<string>();

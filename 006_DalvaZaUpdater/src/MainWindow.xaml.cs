@@ -172,16 +172,7 @@ namespace DalvaZaUpdater
                     #endregion
                     #region THIS_EXE_OVERLAY
 
-                    string exeLocation = string.Empty;
-                    try
-                    { exeLocation = Assembly.GetExecutingAssembly().Location; }
-                    catch (Exception ex)
-                    {
-                        PassException(ex);
-                    }
-
-                    var fileName = System.IO.Path.GetFileName(exeLocation);
-                    var overlaypath = exeLocation.Replace(fileName, "");
+                    var overlaypath = GetOverlayDirectory();
                     #endregion
                     #region IteratetoSeeLocalDistro
 
